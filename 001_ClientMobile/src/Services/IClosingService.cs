@@ -1,0 +1,10 @@
+namespace Client.Mobile.Services
+{
+    /// <summary>
+    /// Platform hook that closes the app.
+    /// </summary>
+    public interface IClosingService
+    {
+        void CloseApplication();
+    }
+}

@@ -1,0 +1,12 @@
+namespace Talmevio.Abstractions
+{
+    public interface IGryphonPropertyAccessor
+    {
+        /// <summary>
+        /// Identifiers for the tenant now in use.
+        /// </summary>
+        string GetDataIdentifier();
+
+        string GetTenantId();
+    }
+}

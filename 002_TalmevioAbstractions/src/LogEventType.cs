@@ -1,0 +1,13 @@
+namespace Talmevio.Abstractions
+{
+    /// <summary>
+    /// Kinds of change recorded in log events.
+    /// </summary>
+    public enum LogEventType
+    {
+        Updated,
+        Deleted,
+        Created,
+        Other
+    }
+}
