@@ -10,14 +10,11 @@ using LightInject;
 using Talmevio.Network.Messaging;
 using Talmevio.Network.Messaging.Messages;
 using PCLAppConfig;
-using Plugin.Settings;
-using Plugin.Settings.Abstractions;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using FileSystemStream = PCLAppConfig.FileSystemStream.PortableStream;
-using Settings = Client.Mobile.Config.Settings;
 
 namespace Client.Mobile
 {
@@ -135,6 +132,7 @@ namespace Client.Mobile
 
             Container.Register<PrintJobStatusChangedAction>();
             Container.Register<NotificationMessageAction>();
+            Container.Register<NoOpAction>();
             Container.Register<INotificationExecution<PrintJobStatusChangedAction>, PrintJobStatusChangedNotification>();
             // Registered for two interfaces; as a transient it resolves to a separate instance for
             // each.

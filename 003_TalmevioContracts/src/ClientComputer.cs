@@ -8,6 +8,7 @@ namespace Talmevio.Contracts
     /// </summary>
     public class ClientComputer
     {
+        public string ClientId { get; set; }
         public string Ipv4 { get; set; }
         public string Hostname { get; set; }
         public DateTime UtcStartTime { get; set; }

@@ -6,7 +6,7 @@ namespace Talmevio.Documents
     /// A converter is usable only when both the source and the target match, each by MIME type or
     /// by extension.
     /// </summary>
-    public abstract class DocumentConverter : DocumentBase
+    public abstract class DocumentConverter : DocumentBase, IConverter
     {
         /// <summary>
         /// Each side is tested on its own, so a MIME type on one side and an extension on the other

@@ -107,4 +107,33 @@ namespace Client.Mobile.Annotations
         /// </summary>
         IS_NOT_NULL = 3
     }
+
+    /// <summary>
+    ///     Indicates that the value of the marked element could never be <c>null</c>.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+                    AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    ///     Indicates that the method is contained in a type that implements
+    ///     <c>System.ComponentModel.INotifyPropertyChanged</c> and is used to notify that some
+    ///     property value changed.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+        public NotifyPropertyChangedInvocatorAttribute()
+        {
+        }
+
+        public NotifyPropertyChangedInvocatorAttribute([NotNull] string parameterName)
+        {
+            ParameterName = parameterName;
+        }
+
+        public string ParameterName { get; private set; }
+    }
 }

@@ -151,7 +151,9 @@ namespace Client.Mobile.Authentication
 
             reasonPhrase = string.IsNullOrWhiteSpace(reasonPhrase) ? response.ReasonPhrase : reasonPhrase;
             
-            return Task.FromException(new HttpClientException(response.StatusCode, requestUri, reasonPhrase));
+            return Task.FromException(response.StatusCode == System.Net.HttpStatusCode.Unauthorized
+                ? new HttpUnauthorizedException(requestUri, reasonPhrase)
+                : new HttpClientException(response.StatusCode, requestUri, reasonPhrase));
         }
 
         /// <summary>

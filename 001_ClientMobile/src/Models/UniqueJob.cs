@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Client.Mobile.Config;
+using Client.Mobile.Extensions;
 using Client.Mobile.Resources;
 using Client.Mobile.Ui;
 using Talmevio.Contracts;

@@ -120,7 +120,7 @@ namespace Client.Mobile.ViewModels
         {
             try
             {
-                var accountInfoTask = _graphApiClient.GetAsync<AccountInfo>("/me?api-version=1.6");
+                var accountInfoTask = _graphApiClient.GetAsync<AccountInfo>("/me?api-version=1.6", System.Threading.CancellationToken.None);
                 var thumbnailTask = FetchUserThumbnail();
 
                 await Task.WhenAll(accountInfoTask, thumbnailTask);
@@ -152,7 +152,7 @@ namespace Client.Mobile.ViewModels
         {
             try
             {
-                var imageTask = _graphApiClient.GetAsync("/me/thumbnailPhoto/?api-version=1.6");
+                var imageTask = _graphApiClient.GetAsync("/me/thumbnailPhoto/?api-version=1.6", System.Threading.CancellationToken.None);
                 var stream = await (await imageTask).Content.ReadAsStreamAsync();
                 return ImageSource.FromStream(() => stream);
             }
@@ -194,7 +194,7 @@ namespace Client.Mobile.ViewModels
         public async Task SignIn()
         {
             var userTokenAccessor = (XamarinUserTokenAccessor)TokenAccessor;
-            var result = await userTokenAccessor.AcquireTokenAsync();
+            var result = await userTokenAccessor.AcquireTokenAsync(System.Threading.CancellationToken.None);
             if (result == null)
             {
                 return;
@@ -211,7 +211,7 @@ namespace Client.Mobile.ViewModels
         public async Task SendMessage()
         {
             // MobileId identifies this device to the backend. The response string is discarded.
-            await _authWebClient.GetAsync<string>($"notification/helloclient/{MobileIdentity.MobileId}");
+            await _authWebClient.GetAsync<string>($"notification/helloclient/{MobileIdentity.MobileId}", System.Threading.CancellationToken.None);
         }
 
         #endregion

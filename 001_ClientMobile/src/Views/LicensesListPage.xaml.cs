@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 namespace Client.Mobile.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\LicensesListPage.xaml")]
     public partial class LicensesListPage
     {
         private readonly ILicencesViewModel _licencesViewModel;
