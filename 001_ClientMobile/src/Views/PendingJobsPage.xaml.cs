@@ -12,6 +12,7 @@ using Client.Mobile.ViewModels;
 using Talmevio.Contracts;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using Xamarin.Forms.Xaml;
 
 namespace Client.Mobile.Views

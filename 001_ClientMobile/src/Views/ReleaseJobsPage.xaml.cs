@@ -7,6 +7,7 @@ using Client.Mobile.Models;
 using Client.Mobile.ViewModels;
 using Talmevio.Contracts;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 using Xamarin.Forms.Xaml;
 using Client.Mobile.Ui;
 

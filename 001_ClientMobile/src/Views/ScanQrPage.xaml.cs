@@ -92,7 +92,7 @@ namespace Client.Mobile.Views
                 }
                 catch (Exception)
                 {
-                    _jobsViewModel.ShowLongAlert(Resources.StringResources.AlertPrinterNotFound);
+                    _jobsViewModel.ShowLongAlert(Client.Mobile.Resources.StringResources.AlertPrinterNotFound);
                     StartScanning();
                 }
             });
@@ -106,18 +106,18 @@ namespace Client.Mobile.Views
         {
             if (device == null)
             {
-                return (false, Resources.StringResources.AlertPrinterNotFound);
+                return (false, Client.Mobile.Resources.StringResources.AlertPrinterNotFound);
             }
             if (await _devicesViewModel.UserHasAccess(device.Id))
             {
                 await _jobsViewModel.ReLoadItemsAsync($"printjob/device/{device.UniqueId}");
                 if (!_jobsViewModel.Items.Any())
                 {
-                    return (false, Resources.StringResources.AlertNoJobsForPrinter);
+                    return (false, Client.Mobile.Resources.StringResources.AlertNoJobsForPrinter);
                 }
                 return (true, "");
             }
-            return (false, string.Format(Resources.StringResources.AlertAccessToPrinterDenied, device.Name));
+            return (false, string.Format(Client.Mobile.Resources.StringResources.AlertAccessToPrinterDenied, device.Name));
         }
     }
 }

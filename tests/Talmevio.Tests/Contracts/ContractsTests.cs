@@ -1,0 +1,300 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using Microsoft.AspNetCore.Http;
+using Talmevio.Abstractions;
+using Talmevio.Contracts;
+using Talmevio.Contracts.ViewModels.Configuration;
+using Talmevio.Contracts.ViewModels.DeviceVM;
+using Talmevio.Contracts.ViewModels.PrinterVM;
+using Xunit;
+
+namespace Talmevio.Tests.Contracts;
+
+public class AccountingTests
+{
+    static readonly DateTime Created = new DateTime(2024, 5, 1);
+
+    static PrintJobData Job() => new PrintJobData
+    {
+        Id = "j", TenantId = "t", UserEmail = "a@b.c", JobName = "doc", CreationTime = Created,
+        Printer = new Printer { Id = "p", Type = PrinterType.Pull },
+        Document = new PrintJobDocument { PagesColor = 3, PagesMonochrome = 5, Size = 100, Copies = 2 },
+    };
+
+    [Theory]
+    [InlineData(true, 3, 5)]
+    [InlineData(false, 0, 8)]
+    [InlineData(null, 0, 8)]
+    public void FromJobAndDevice(bool? color, int colorPages, int monoPages)
+    {
+        var d = new AccountingData(Job(), new Device { Id = "d", Color = color }, AccountingStatus.Printed);
+        Assert.Equal(("j", "t", "a@b.c", "p", "Pull", "", "d", 100L, 2), (d.PrintJobId, d.TenantId, d.UserEmail, d.PrinterId, d.PrinterTypeString, d.ClientComputerId, d.DeviceId, d.PrintJobSize, d.PrintJobCopies));
+        Assert.Equal((Created, colorPages, monoPages), (d.PrintJobCompleted, d.PrintJobPagesColor, d.PrintJobPagesMonochrome));
+    }
+
+    [Fact]
+    public void OptionalParts()
+    {
+        var job = Job();
+        job.CompletionTime = Created.AddHours(1);
+        job.Client = new ClientComputer { ClientId = "c1" };
+        job.Printer = null;
+        var d = new AccountingData(job, null, AccountingStatus.Failed);
+        Assert.Equal((Created.AddHours(1), "c1", null, 3), (d.PrintJobCompleted, d.ClientComputerId, d.PrinterTypeString, d.PrintJobPagesColor));
+        Assert.Equal(AccountingStatus.Denied, new AccountingData(null, null, AccountingStatus.Denied).AccountingStatus);
+    }
+
+    [Fact]
+    public void Redact()
+    {
+        var d = new AccountingData(Job(), null, AccountingStatus.Printed);
+        Assert.False(d.IsRedacted());
+        d.RedactData("user-1");
+        Assert.True(d.IsRedacted());
+        Assert.Equal(("user-1", "Redacted", true, 8), (d.UserEmail, d.PrintJobDocumentName, d.Deleted, d.PagesTotal));
+        Assert.True(new AccountingData().IsRedacted());
+    }
+}
+
+public class DeviceTests
+{
+    [Fact]
+    public void TemporaryIdRotation()
+    {
+        var dev = new Device { Id = "dev" };
+        Assert.False(dev.HasValidTemporaryId("dev"));
+        dev.RotateTemporaryIds(DateTime.UtcNow.AddHours(1));
+        var first = dev.CurrentTemporaryDeviceId;
+        Assert.True(dev.HasValidTemporaryId("dev") && dev.HasValidTemporaryId(first.Id) && first.Id != "dev");
+        dev.RotateTemporaryIds(DateTime.UtcNow.AddHours(-1));
+        Assert.Equal((first.Id, first.Created), (dev.PreviousTemporaryDeviceId.Id, dev.PreviousTemporaryDeviceId.Created));
+        Assert.False(dev.HasValidTemporaryId(first.Id) || dev.HasValidTemporaryId("dev"));
+        Assert.True(dev.HasValidTemporaryId(dev.CurrentTemporaryDeviceId.Id));
+        var now = DateTime.UtcNow;
+        Assert.False(new TemporaryDeviceId { Expiration = now }.IsValid(now));
+    }
+
+    [Fact]
+    public void SanitizeName()
+    {
+        Assert.Equal("Åsas printer-2_b 1", Device.SanitizeName(" Åsa's printer-2_b #1! "));
+        Assert.Throws<ArgumentNullException>(() => Device.SanitizeName(null));
+    }
+}
+
+public class DeploymentTests
+{
+    static TargetEnvironment Cups(int major, int minor) => new TargetEnvironment { Target = TargetSystem.Cups, CupsVersion = new CupsVersion(major, minor) };
+
+    [Theory]
+    [InlineData(null, "")]
+    [InlineData("6.1.7600", "6.1.7600")]
+    [InlineData("06/21/2006,6.1.7600.16385", "2006-06-21,6.1.7600.16385")]
+    [InlineData("junk/x,1.0", "0001-01-01,1.0")]
+    [InlineData("1/2", "1-2")]
+    public void VersionNormalised(string value, string expected)
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Assert.Equal(expected, new Deployment { Version = value }.Version);
+    }
+
+    [Theory]
+    [InlineData("Cups 2.2", "Cups 2.2")]
+    [InlineData(" cups ", "Cups 0.0")]
+    [InlineData(null, "Windows")]
+    public void TargetFromOsVersion(string os, string expected) =>
+        Assert.Equal(expected, new Deployment("drv", "hp", "M", "1", null, os).TargetEnvironment.ToString());
+
+    [Fact]
+    public void Create()
+    {
+        var d = new Deployment("drv", "KONICA minolta", "C300", "1.0", "", new TargetEnvironment());
+        Assert.Matches("^drv_[0-9A-F-]{36}$", d.Id);
+        Assert.Equal(("winprint", false, "Konica Minolta | C300 | 1.0 | Windows"), (d.PrintProcessor, d.IsIppEveryWhere, d.ToString()));
+        Assert.Equal("<empty deployment> | Cups", new Deployment { TargetEnvironment = Cups(2, 2) }.ToString());
+        Assert.True(new Deployment { DriverId = Guid.NewGuid().ToString() }.IsIppEveryWhere);
+    }
+
+    [Fact]
+    public void Update()
+    {
+        var target = new TargetEnvironment();
+        var d = new Deployment("a", "x", "m", "1", null, target);
+        d.OapsIds.Add("o");
+        var id = d.Id;
+        d.Update(new Deployment("b", "canon", "m2", "2.0", "proc", Cups(2, 2)));
+        Assert.Equal((id, "b", "Canon", "m2", "2.0", "proc", "o"), (d.Id, d.DriverId, d.Brand, d.Model, d.Version, d.PrintProcessor, d.OapsIds.Single()));
+        Assert.Same(target, d.TargetEnvironment);
+        Assert.Equal("Cups 2.2", target.ToString());
+    }
+
+    [Fact]
+    public void DriverExtensions()
+    {
+        var win = new Deployment("d", "b", "M1", "2006-06-21,6.1.7600.16385", "", "Windows");
+        var cups = new Deployment("d", "b", "M2", "abc", "", "Cups 2.2");
+        var driver = new Driver { Deployments = { win, cups } };
+        Assert.Equal(new[] { "M1", "M2" }, driver.GetModels());
+        Assert.Equal(new Version(6, 1, 7600, 16385), win.GetVersion());
+        Assert.Equal(new Version(0, 0, 0, 1), cups.GetVersion());
+        Assert.Same(cups, driver.GetDeploymentByTargetEnvironment(Cups(2, 0)));
+        Assert.Null(driver.GetDeploymentByTargetEnvironment(Cups(3, 0)));
+    }
+
+    [Theory]
+    [InlineData(3, 0, 2, 9, true)]
+    [InlineData(2, 0, 2, 0, true)]
+    [InlineData(2, 2, 2, 3, false)]
+    [InlineData(1, 9, 2, 0, false)]
+    public void CupsCompatibility(int major, int minor, int reqMajor, int reqMinor, bool expected) =>
+        Assert.Equal(expected, Cups(major, minor).Equals(Cups(reqMajor, reqMinor)));
+
+    [Fact]
+    public void TargetEquality()
+    {
+        Assert.False(new TargetEnvironment().Equals(Cups(0, 0)));
+        Assert.False(Cups(1, 0).Equals((object)"Cups 1.0"));
+        Assert.True(new TargetEnvironment { Target = TargetSystem.Cups, CupsVersion = null }.Equals((object)Cups(9, 9)));
+        Assert.Equal("CUPS", Cups(1, 0).TargetDescription);
+    }
+}
+
+public class FileTests
+{
+    [Theory]
+    [InlineData("/r/12.runner.exe", 12, "runner.exe")]
+    [InlineData("/r/runner", null, null)]
+    [InlineData("/r/abc.runner.exe", null, null)]
+    public void FromPath(string path, int? version, string name)
+    {
+        var f = BinaryFile.FromPath(path);
+        Assert.Equal((version, name), (f?.Version, f?.Filename));
+    }
+
+    [Theory]
+    [InlineData("/r/win.7.setup.exe", "WINDOWS", 7, "setup.exe")]
+    [InlineData("/r/MAC.3.app.pkg", "OSX", 3, "app.pkg")]
+    [InlineData("/r/deb.2.run", "LINUX", 2, "run")]
+    [InlineData("/r/win.7", null, null, null)]
+    [InlineData("/r/win.x.setup.exe", null, null, null)]
+    public void FromPathWithOs(string path, string platform, int? version, string name)
+    {
+        var f = BinaryFile.FromPathWithOs(path);
+        Assert.Equal((platform, version, name), (f?.Platform.ToString(), f?.Version, f?.Filename));
+        if (f != null) Assert.Equal(Path.GetFileName(path), f.Url);
+    }
+
+    [Fact]
+    public void GetLatest()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        foreach (var n in new[] { "1.app.exe", "2.app.exe", "3.other.exe" })
+            File.WriteAllText(Path.Combine(dir, n), "");
+        Assert.Equal(Path.Combine(dir, "2.app.exe"), BinaryFile.GetLatest(Path.Combine(dir, "app.exe")));
+        Assert.Null(BinaryFile.GetLatest(Path.Combine(dir, "none", "app.exe")));
+        Assert.Null(BinaryFile.GetLatest("app.exe"));
+        Directory.Delete(dir, true);
+    }
+
+    [Theory]
+    [InlineData("Talmevio Runner", "WINDOWS", "Test", "Talmevio.Runner.Test.Windows.InstallerInfo.json")]
+    [InlineData("App", "OSX", "", "App.Mac.InstallerInfo.json")]
+    [InlineData("App", "FREEBSD", null, "App.Linux.InstallerInfo.json")]
+    public void InfoFilename(string app, string os, string env, string expected) =>
+        Assert.Equal(expected, ClientInstallerInfo.GetInfoFilename(app, OSPlatform.Create(os), env));
+}
+
+public class ExtensionTests
+{
+    public class Target { public string Name { get; set; } public int Count { get; set; } }
+
+    [Flags] public enum F { A = 1, B = 2, C = 4 }
+
+    [Fact]
+    public void DictionaryToObject()
+    {
+        Assert.Equal("n", new Dictionary<string, string> { ["Name"] = "n", ["Missing"] = "x" }.ToObject<Target>().Name);
+        Assert.Throws<ArgumentException>(() => new Dictionary<string, string> { ["Count"] = "1" }.ToObject<Target>());
+    }
+
+    [Fact]
+    public void GetFlags()
+    {
+        Assert.Equal(new[] { F.A, F.C }, (F.A | F.C).GetFlags<F>());
+        Assert.Throws<NotSupportedException>(() => F.A.GetFlags<int>());
+    }
+
+    [Fact]
+    public void WindowsVersionConversion()
+    {
+        var w = (WindowsVersion)new Version(10, 0, 19045, 7);
+        Assert.Equal(new Version(10, 0, 19045), (Version)w);
+        Assert.Throws<ArgumentOutOfRangeException>(() => (Version)new WindowsVersion { Major = -1 });
+    }
+}
+
+public class ViewModelTests
+{
+    class Cookies : Dictionary<string, string>, IRequestCookieCollection
+    {
+        ICollection<string> IRequestCookieCollection.Keys => Keys;
+    }
+
+    static Oaps Oaps() => new Oaps { Id = "o1", TargetEnvironment = new TargetEnvironment { Target = TargetSystem.Cups }, Collate = true, Duplex = Duplex.LongEdge };
+
+    [Fact]
+    public void CookieString()
+    {
+        var all = new Cookies { [".AspNetCore.Cookies"] = "a", [".AspNetCore.CookiesC1"] = "b", [".AspNetCore.CookiesC2"] = "c", [".TalmevioCloudPrint.ActiveTenantId"] = "t" };
+        Assert.Equal(".AspNetCore.Cookies=a;.AspNetCore.CookiesC1=b;.AspNetCore.CookiesC2=c;.TalmevioCloudPrint.ActiveTenantId=t", new ConfigurationsListViewModel(all, "", "").CookieString);
+        var some = new Cookies { [".AspNetCore.Cookies"] = "", [".TalmevioCloudPrint.ActiveTenantId"] = "t" };
+        Assert.Equal(";;;.TalmevioCloudPrint.ActiveTenantId=t", new ConfigurationsListViewModel(some, "", "").CookieString);
+    }
+
+    [Fact]
+    public void ConfigurationListItem()
+    {
+        var vm = new ConfigurationListItemViewModel(Oaps(), new Deployment { Model = "X", Version = "1.2" }, new[] { new Printer { Name = "P1" }, new Printer { Name = "P2" } });
+        Assert.Equal(("o1", "X / 1.2", true, false, Duplex.LongEdge, "CUPS"), (vm.Id, vm.DriverName, vm.Settings.Collate, vm.Settings.Color, vm.Settings.Duplex, vm.OperatingSystem.Displayname));
+        Assert.Equal(new[] { "P1", "P2" }, vm.PrintersUsedBy);
+    }
+
+    [Fact]
+    public void DirectPrinter()
+    {
+        var printer = new Printer { Id = "p", Type = PrinterType.Direct };
+        var deployments = new List<Deployment> { new Deployment("drv", "hp", "M", "1", null, "Cups 2.2") };
+        var vm = new DirectPrinterViewModel(printer, deployments, new Device { Id = "d", Url = "ipp://d" }, new List<Oaps> { Oaps() });
+        Assert.Equal(("p", true, "o1", "d", "ipp://d", false), (vm.Id, vm.HasAccess, vm.Oaps.Single().Id, vm.Device.Id, vm.Device.Uri, vm.Device.Capabilities.LargePaper));
+        var d = vm.Deployments.Single();
+        Assert.Equal(("drv", "Hp", "winprint", "Cups"), (d.DriverId, d.DriverBrand, d.DriverPrintProcessor, d.Target.DisplayName));
+        Assert.Empty(new DirectPrinterViewModel(printer, deployments, null, new List<Oaps>()).Deployments);
+    }
+
+    [Fact]
+    public void PullPrinterListItem()
+    {
+        var devices = new List<string> { "d1" };
+        var printer = new Printer { Name = "Pull", Devices = devices, AccessGroups = { new AccessGroup() } };
+        var vm = new PullPrinterListItemViewModel(printer, new List<Oaps> { Oaps() }, true);
+        Assert.Equal(("Pull", true, "o1"), (vm.PrinterName, vm.IsAllowedForUseByCurrentUser, vm.Oaps.Single().Id));
+        Assert.True(vm.AccessGroups != printer.AccessGroups && vm.AccessGroups.SequenceEqual(printer.AccessGroups));
+        Assert.Same(printer.Deployments, vm.Deployments);
+        Assert.True(devices != printer.Devices && devices.SequenceEqual(printer.Devices));
+    }
+
+    [Theory]
+    [InlineData(10, 0, "Windows 10")]
+    [InlineData(6, 1, "Windows 6.1")]
+    public void WindowsTargetName(int major, int minor, string expected) => Assert.Equal(expected, new WindowsTarget(new Version(major, minor)).DisplayName);
+
+    [Theory]
+    [InlineData(null, false)]
+    [InlineData("ipp://h", false)]
+    [InlineData("https://h", true)]
+    public void IppsEnabled(string url, bool expected) => Assert.Equal(expected, new DeviceListItem { Url = url }.IsIPPSEnabled);
+}
