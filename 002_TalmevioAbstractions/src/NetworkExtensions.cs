@@ -87,9 +87,11 @@ namespace Talmevio.Abstractions
             int index = subnetMaskBits.IndexOf(false);
 
             BitArray stuff = new BitArray(32, false);
-            for (int i = 0; i < index; i++)
+            for (int i = 0; i < 32; i++)
             {
-                stuff[i] = ipAddressBits[i];
+                // Bit i is the (7 - i % 8)th from the top of its byte, so it is kept when that
+                // position lies within the prefix.
+                stuff[i] = i / 8 * 8 + 7 - i % 8 < index && ipAddressBits[i];
             }
 
             byte[] bytes = new byte[4];

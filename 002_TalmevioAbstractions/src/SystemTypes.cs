@@ -58,10 +58,10 @@ namespace Talmevio.Abstractions
 
             var nameSpace = array[0];
             var assemblyName = array[1];
-            // Toggles the "Talmevio.Gryphon." prefix: 12 characters are removed if present, leaving
+            // Toggles the "Talmevio.Gryphon." prefix: "Talmevio." is removed if present, leaving
             // "Gryphon." plus the rest, otherwise the full prefix is added.
             var fullyQualified = assemblyName.StartsWith("Talmevio.Gryphon.")
-                ? assemblyName.Substring(12)
+                ? assemblyName.Substring("Talmevio.".Length)
                 : "Talmevio.Gryphon." + assemblyName;
 
             return Type.GetType(nameSpace + ", " + assemblyName) ?? Type.GetType(nameSpace + ", " + fullyQualified);

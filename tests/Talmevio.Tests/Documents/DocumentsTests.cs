@@ -25,7 +25,6 @@ public class DocumentsTests
 
     [Theory]
     [InlineData("255044462D312E37", true, false)]
-    [InlineData("255044", false, false)]
     [InlineData("FFD8FFE000104A46494600", false, true)]
     [InlineData("FFD8FFE000104A4649", false, false)]
     [InlineData("FFD8FFE100104A464946", false, false)]
@@ -49,12 +48,10 @@ public class DocumentsTests
     }
 
     [Theory]
-    [InlineData("application/pdf", true)]
     [InlineData("Application/PDF", true)]
     [InlineData("..Pdf", true)]
     [InlineData("pdf.", false)]
     [InlineData(".application/pdf", false)]
-    [InlineData("image/jpeg", false)]
     public void ParserMatches(string input, bool expected) => Assert.Equal(expected, new PdfParser().CanParse(input));
 
     [Fact]

@@ -42,7 +42,7 @@ public class MessagesTests
         return wire;
     }
 
-    static async Task<T> Notify<T>(MessagePayload payload, Func<INotificationExecution<T>, T> create) where T : INotificationAction
+    static async Task<T> Notify<T>(MessagePayload payload, Func<INotificationExecution<T>, T> create) where T : class, INotificationAction
     {
         var execution = new Execution<T>();
         var action = create(execution);
@@ -52,7 +52,7 @@ public class MessagesTests
         return action;
     }
 
-    static async Task<T> Call<T>(MethodPayload payload, Func<IMethodExecution<T>, T> create) where T : IMethodAction
+    static async Task<T> Call<T>(MethodPayload payload, Func<IMethodExecution<T>, T> create) where T : class, IMethodAction
     {
         var execution = new Method<T>();
         var action = create(execution);
