@@ -79,7 +79,7 @@ namespace Phone
             if (pages.FirstOrDefault() is TabbedPage tabs)
             {
                 text.AppendLine("tabs: " + string.Join("  ", tabs.Children.Select((t, i) =>
-                    $"{i}:{(t as NavigationPage)?.RootPage.Title ?? t.Title}{(t == tabs.CurrentPage ? "*" : "")}")));
+                    $"{i}:{TabName(t)}{(t == tabs.CurrentPage ? "*" : "")}")));
             }
 
             if (page != null)
@@ -240,6 +240,12 @@ namespace Phone
             }
 
             return true;
+        }
+
+        private static string TabName(Page tab)
+        {
+            var title = (tab as NavigationPage)?.CurrentPage.Title ?? tab.Title;
+            return string.IsNullOrEmpty(title) ? (tab.IconImageSource as FileImageSource)?.File : title;
         }
 
         private static string Text(Label label)

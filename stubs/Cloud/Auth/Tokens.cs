@@ -36,7 +36,7 @@ namespace Cloud.Auth
                 var payload = parts[1].Replace('-', '+').Replace('_', '/');
                 payload = payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=');
                 using var json = JsonDocument.Parse(Convert.FromBase64String(payload));
-                var audience = json.RootElement.GetProperty("aud").GetString();
+                var audience = json.RootElement.GetProperty("aud").GetString() ?? "";
                 var path = Uri.TryCreate(audience, UriKind.Absolute, out var uri) ? uri.AbsolutePath : audience;
                 return string.Equals(path.TrimEnd('/'), resourcePath.TrimEnd('/'), StringComparison.OrdinalIgnoreCase)
                     ? json.RootElement.GetProperty("upn").GetString()
