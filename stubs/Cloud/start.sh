@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Stand-in for the print service's cloud: starts its blob storage (Azurite, from npm) in the
 # background unless port 10000 already answers, then the cloud itself in the foreground.
-# Run from anywhere: bash stubs/Cloud/start.sh
+# Run from anywhere: bash stubs/Cloud/start.sh [--storage]
 set -euo pipefail
 cd "$(dirname "${BASH_SOURCE[0]}")/../.."
 cloud=stubs/Cloud
@@ -17,4 +17,6 @@ if ! answering; then
     answering || { echo "Azurite did not answer on 127.0.0.1:10000, see $cloud/run/azurite.log" >&2; exit 1; }
 fi
 
+# --storage: only the blob storage, for the tests, which start the cloud themselves.
+[ "${1:-}" = "--storage" ] && exit 0
 exec dotnet run --project "$cloud"
