@@ -89,7 +89,7 @@ namespace Phone
         {
             Xamarin.Essentials.Preferences.FilePath = Settings.PreferencesFile;
             Xamarin.Essentials.DeviceDisplay.MainDisplayInfo = new Xamarin.Essentials.DisplayInfo(1080, 1920, 3);
-            Device.PlatformServices = new PlatformServices(MainThread);
+            Device.PlatformServices = new PlatformServices(MainThread, Print);
             Device.Info = new ScreenInfo();
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResourcesProvider());
             DependencyService.RegisterSingleton<IAuthenticator>(new Authenticator(this));

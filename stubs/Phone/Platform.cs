@@ -93,10 +93,12 @@ namespace Phone
     public class PlatformServices : IPlatformServices
     {
         private readonly MainThread _mainThread;
+        private readonly Action<string> _print;
 
-        public PlatformServices(MainThread mainThread)
+        public PlatformServices(MainThread mainThread, Action<string> print)
         {
             _mainThread = mainThread;
+            _print = print;
         }
 
         public bool IsInvokeRequired => !_mainThread.IsCurrent;
@@ -141,7 +143,7 @@ namespace Phone
 
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
-        public void OpenUriAction(Uri uri) => Console.WriteLine($"[browser] {uri}");
+        public void OpenUriAction(Uri uri) => _print($"[browser] {uri}");
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
