@@ -190,7 +190,7 @@ namespace Client.Mobile.Views
 
         private bool IsPrintAndKeepJobStatusUpdate(StatusUpdatedMessage message)
         {
-            return message.OriginalJobId != null;
+            return message.OriginalJobId != null && !_jobsViewModel.Jobs.Any(j => j.Id.Equals(message.PrintJobId));
         }
 
         // Update PrintAndKeep status
