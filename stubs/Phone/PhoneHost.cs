@@ -163,6 +163,9 @@ namespace Phone
             _visiblePages.AddRange(visible);
             foreach (var page in shown)
             {
+                // As the platform does once a page has its renderer: the page's own alerts
+                // (DisplayAlert) are sent from then on.
+                page.IsPlatformEnabled = true;
                 page.SendAppearing();
             }
 

@@ -212,11 +212,8 @@ namespace Client.Mobile.ViewModels
         public void UpdateRecentlyUsedPrinters(UniquePrinter printer)
         {
             // Removing an existing entry first moves a reselected printer to the front without
-            // duplicating it.
-            if (_recentlyUsedPrinters.Contains(printer))
-            {
-                _recentlyUsedPrinters.Remove(printer);
-            }
+            // duplicating it; by id, since a reload may have left an entry of an earlier load.
+            _recentlyUsedPrinters.RemoveAll(p => p.Id == printer.Id);
 
             // At three entries the oldest, last one, is dropped before inserting, so the list
             // never exceeds three.
