@@ -121,6 +121,9 @@ namespace Talmevio.Network.Messaging.IoTHub
                     await Task.Delay(TimeSpan.FromSeconds(5), cancellationToken);
                 }
             }
+
+            // Stopping also closes the connection, so the hub no longer counts the device as connected.
+            await CloseDeviceClientAsync(cancellationToken);
         }
 
         private async Task CloseDeviceClientAsync(CancellationToken cancellationToken)

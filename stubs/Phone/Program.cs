@@ -2,6 +2,7 @@
 // user's touches from the console, one command a line.
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Phone;
@@ -15,6 +16,8 @@ for (var i = 0; i + 1 < args.Length; i += 2)
 
 var phone = new PhoneHost(settings, Console.Out);
 await phone.StartAsync();
+// What the app changes by itself (e.g. a job's status from the cloud) shows without a command, as on a phone.
+using var refresh = new Timer(_ => phone.MainThread.BeginInvoke(phone.Screen.PrintIfChanged), null, 1000, 1000);
 phone.Print("commands: N (tap), type N text, pick N i, tab N, back, undo, ok, yes, no, scan FILE.png, share FILE [mime], sleep, resume, quit");
 string line;
 while ((line = Console.ReadLine()) != null)
