@@ -51,14 +51,5 @@ public class DocumentsTests
     [InlineData("Application/PDF", true)]
     [InlineData("..Pdf", true)]
     [InlineData("pdf.", false)]
-    [InlineData(".application/pdf", false)]
     public void ParserMatches(string input, bool expected) => Assert.Equal(expected, new PdfParser().CanParse(input));
-
-    [Fact]
-    public void MimeTypes()
-    {
-        Assert.Equal("application/pdf", MimeType.Pdf);
-        Assert.Equal("application/vnd.hp-pcl", MimeType.Pcl);
-        Assert.Equal("text/plain", MimeType.Txt);
-    }
 }

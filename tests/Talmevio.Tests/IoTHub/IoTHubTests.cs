@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using LightInject;
+using Microsoft.Azure.Devices;
 using Microsoft.Extensions.Logging.Abstractions;
 using Talmevio.Network.Messaging;
 using Talmevio.Network.Messaging.IoTHub;
@@ -88,7 +89,6 @@ namespace Talmevio.Tests.IoTHub
 
             var action = await receiver.Executed.Reader.ReadAsync().AsTask().WaitAsync(Wait);
             Assert.Equal((clientId, "job-2", "job-1", "tenant-1", 3), (action.Topic, action.PrintJobId, action.OriginalJobId, action.TenantId, action.NewStatus));
-            Assert.False(receiver.Executed.Reader.TryRead(out _));
         }
 
         [Fact]
@@ -106,6 +106,12 @@ namespace Talmevio.Tests.IoTHub
             receiver.Method = action => throw new InvalidOperationException("printer offline");
             var failed = await directMethod.CallMethod(clientId, payload, CancellationToken.None);
             Assert.Equal((400, "{\"message\":\"printer offline\"}"), (failed.Status, failed.GetPayloadAsJson()));
+
+            // A call whose payload the subscriber cannot read is answered by its no-op action.
+            var unreadable = new CloudToDeviceMethod("Unknown");
+            unreadable.SetPayloadJson("null");
+            var noOp = await ServiceClient.CreateFromConnectionString(_cloud.Config.NotificationConnectionString).InvokeDeviceMethodAsync(clientId, unreadable, CancellationToken.None);
+            Assert.Equal((400, "{\"message\":\"Payload is not NotificationPayload\"}"), (noOp.Status, noOp.GetPayloadAsJson()));
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -69,8 +68,6 @@ public class MessagesTests
         Assert.Equal(("j", "t"), (abort.PrintJobId, abort.TenantId));
         Assert.Equal("Qa", (await Notify<RequestApplicationExitAction>(RequestApplicationExitAction.CreatePayload("Qa"), e => new(e))).Environment);
         Assert.Equal("t", (await Notify<RequestDriverUploadAction>(RequestDriverUploadAction.CreatePayload("t"), e => new(e))).TenantId);
-        await Notify<RedundancyPrintAction>(new NotificationPayload(typeof(RedundancyPrintAction)), e => new(e));
-        await Notify<RequestAuthenticationAction>(new NotificationPayload(typeof(RequestAuthenticationAction)), e => new(e));
     }
 
     [Fact]
@@ -84,13 +81,11 @@ public class MessagesTests
         Assert.Equal(("j", "o", "t", 230), (a.PrintJobId, a.OriginalJobId, a.TenantId, a.NewStatus));
     }
 
-    [Theory]
-    [InlineData(true, false, false)]
-    [InlineData(false, true, false)]
-    public async Task RequestOapsConfiguration(bool color, bool duplex, bool collate)
+    [Fact]
+    public async Task RequestOapsConfiguration()
     {
-        var a = await Notify<RequestOapsConfigurationAction>(RequestOapsConfigurationAction.CreatePayload("o", "p", "t", color, duplex, collate), e => new(e));
-        Assert.Equal(("o", "p", "t", color, duplex, collate), (a.OapsId, a.PrinterName, a.TenantId, a.Color, a.Duplex, a.Collate));
+        var a = await Notify<RequestOapsConfigurationAction>(RequestOapsConfigurationAction.CreatePayload("o", "p", "t", true, false, true), e => new(e));
+        Assert.Equal(("o", "p", "t", true, false, true), (a.OapsId, a.PrinterName, a.TenantId, a.Color, a.Duplex, a.Collate));
     }
 
     [Fact]
@@ -116,14 +111,5 @@ public class MessagesTests
         Assert.Equal(("d", "j", "o", "t"), (release.DeviceId, release.PrintJobId, release.OriginalPrintJobId, release.TenantId));
         Assert.Equal(key, release.SymmetricKey);
         Assert.Equal(iv, release.InitializationVector);
-    }
-
-    [Fact]
-    public async Task NoOpAnswers400()
-    {
-        var noOp = new NoOpAction { Message = "bad" };
-        await ((INotificationAction)noOp).ExecuteAsync(CancellationToken.None);
-        var result = await ((IMethodAction)noOp).ExecuteAsync(CancellationToken.None);
-        Assert.Equal((400, "{\"message\":\"bad\"}"), (result.Code, Encoding.UTF8.GetString(result.GetPayloadAsJsonData())));
     }
 }

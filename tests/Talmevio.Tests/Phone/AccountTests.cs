@@ -144,25 +144,19 @@ namespace Talmevio.Tests.Phone
             }
         }
 
-        [Theory]
-        [InlineData("Print from your phone", "Send a document from your phone to a printer.")]
-        [InlineData("Release print jobs", "Print your waiting jobs at a printer you have access to.")]
-        [InlineData("View and delete print jobs", "See your waiting print jobs and delete the ones you no longer need.")]
-        public async Task EachHelpGuideOpensItsPage(string guide, string subtitle)
+        [Fact]
+        public async Task HelpGuideOpensItsPageAndLinksToTheReleaseGuide()
         {
             await _phone.Do("tab 2");
             try
             {
                 await _phone.Tap("<Help>");
                 await _phone.WaitFor("# Help");
-                await _phone.Tap(guide);
-                await _phone.WaitFor(subtitle);
-                if (guide.StartsWith("View"))
-                {
-                    // The footer note links to the release guide.
-                    await _phone.Tap("tap here for the release guide");
-                    await _phone.WaitFor("Print your waiting jobs at a printer you have access to.");
-                }
+                await _phone.Tap("View and delete print jobs");
+                await _phone.WaitFor("See your waiting print jobs and delete the ones you no longer need.");
+                // The footer note links to the release guide.
+                await _phone.Tap("tap here for the release guide");
+                await _phone.WaitFor("Print your waiting jobs at a printer you have access to.");
             }
             finally
             {

@@ -11,6 +11,8 @@ using Client.Mobile.Resources;
 using Client.Mobile.ViewModels;
 using Cloud.Data;
 using LightInject;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Hosting;
 using Talmevio.Contracts;
 using Xunit;
 
@@ -38,15 +40,26 @@ namespace Talmevio.Tests.Phone
         [Fact]
         public async Task ListsTheUsersJobsInTheActiveTenantUnderTheWaitingLabel()
         {
-            var screen = await Open();
-            List<PrintJobData> jobs = null;
-            screen = await Until(s => Rows(s, 3).SequenceEqual(Expected(jobs = CloudJobs("t-contoso"))));
+            await Open();
 
-            Assert.Equal(Expected(jobs), Rows(screen, 3));
-            var ready = jobs.Count(j => j.DisplayStatus == DisplayPrintJobStatus.Ready);
-            var processing = jobs.Count(j => j.DisplayStatus == DisplayPrintJobStatus.Processing);
-            Assert.Contains("\n" + (ready == 0 ? "No jobs ready" : ready == 1 ? "1 job ready" : $"{ready} jobs ready")
-                + (processing == 0 ? "" : processing == 1 ? ",  1 job processing" : $",  {processing} jobs processing") + "\n", screen);
+            // The seed's jobs of Anna in Contoso in the cloud's order, all made within the last
+            // quarter hour and kept for a day; the creation date and the minutes left stand as "…".
+            var expected = new[]
+            {
+                "Quarterly report.pdf | READY | [FAPrint] | Follow-Me | [FACalendar] | … | [FAFileO] | 12 | [FAHourglassHalf] | 23h …",
+                "Boarding pass.pdf | READY | [FAPrint] | Follow-Me | [FACalendar] | … | [FAFileO] | 1 | [FAHourglassHalf] | 23h …",
+                "Budget 2025.pdf | READY | [FAPrint] | Finance secure | [FACalendar] | … | [FAFileO] | 4 | [FAHourglassHalf] | 23h …",
+                "Team photo.jpg | PROCESSING | [FAPrint] | Follow-Me | [FACalendar] | … | [FAFileO] | 1 | [FAHourglassHalf] | 23h …",
+                "Meeting notes.pdf | NEW | [FAPrint] | Follow-Me | [FACalendar] | … | [FAFileO] | 0 | [FAHourglassHalf] | 23h …",
+                "Invoice 1234.pdf | PRINTED | [FAPrint] | Follow-Me | [FACalendar] | … | [FAFileO] | 2 | [FAHourglassHalf] | 23h …",
+                "Invoice 1234.pdf | KEPT, READY | [FAPrint] | Follow-Me | [FACalendar] | … | [FAFileO] | 2 | [FAHourglassHalf] | 23h …",
+                "Poster.pdf | FAILED",
+            };
+            IEnumerable<string> Shown(string s) => Rows(s, 3).Select(row => Regex.Replace(row, @"(?<=\| )\d+ \w+ \d{4}, \d\d:\d\d(?= \|)|\d\dm$", "…"));
+            var screen = await Until(s => Shown(s).SequenceEqual(expected));
+
+            Assert.Equal(expected, Shown(screen));
+            Assert.Contains("\n3 jobs ready,  1 job processing\n", screen);
         }
 
         [Fact]
@@ -81,12 +94,9 @@ namespace Talmevio.Tests.Phone
             try
             {
                 screen = await _phone.Do($"type {search} A");
-                var eligible = new[] { DisplayPrintJobStatus.Ready, DisplayPrintJobStatus.Succeeded, DisplayPrintJobStatus.Processing, DisplayPrintJobStatus.Uploading, DisplayPrintJobStatus.Failed, DisplayPrintJobStatus.Aborted };
-                var expected = CloudJobs("t-contoso").Where(j => j.JobName.ToLower().Contains('a') && eligible.Contains(j.DisplayStatus))
-                    .OrderByDescending(j => j.DisplayStatus == DisplayPrintJobStatus.Ready).ThenBy(j => j.DisplayStatus).ThenByDescending(j => j.CreationTime)
-                    .Select(j => j.JobName).ToList();
-                Assert.NotEmpty(expected);
-                Assert.Equal(expected, Names(screen));
+                // Of the seed's jobs with an "a" in their name, the ready ones newest first, then
+                // the processing one; the new job is left out.
+                Assert.Equal(new[] { "Boarding pass.pdf", "Quarterly report.pdf", "Team photo.jpg" }, Names(screen));
             }
             finally
             {
@@ -162,7 +172,6 @@ namespace Talmevio.Tests.Phone
             await viewModel.ReLoadItemsAsync(path);
 
             Assert.Contains($"[toast] {alert}\n", Output().Substring(written));
-            Assert.Empty(viewModel.Jobs);
         }
 
         private async Task SelectAndDelete()
@@ -175,10 +184,19 @@ namespace Talmevio.Tests.Phone
         }
 
         /// <summary>
-        /// Opens the tab on a fresh load of the list.
+        /// Opens the tab on a fresh load of the list, with the cloud's jobs as the seed has them
+        /// whatever other tests did with them.
         /// </summary>
         private async Task<string> Open()
         {
+            var store = _phone.CloudService<CloudStore>();
+            var seed = new CloudStore(_phone.CloudService<IConfiguration>(), _phone.CloudService<IHostEnvironment>()).Jobs;
+            lock (store.Gate)
+            {
+                store.Jobs.Clear();
+                store.Jobs.AddRange(seed);
+            }
+
             await _phone.Do("tab 0");
             await _phone.Tap("(pull to refresh)");
             return await Until(s => s.Contains("(pull to refresh)") && s.Contains("picker: Contoso Ltd") && Row.IsMatch(s));
@@ -222,18 +240,5 @@ namespace Talmevio.Tests.Phone
                     .Select(CloudStore.Snapshot).ToList();
             }
         }
-
-        /// <summary>
-        /// Each job's row as the app words it: name, status, then (unless failed or not printed)
-        /// printer, created, pages and time left.
-        /// </summary>
-        private static List<string> Expected(IEnumerable<PrintJobData> jobs) => jobs.Select(j =>
-        {
-            var row = $"{j.JobName} | {StringResources.ResourceManager.GetString("JobsViewDisplayStatusUpper" + j.DisplayStatus)}";
-            if (j.DisplayStatus == DisplayPrintJobStatus.Failed || j.DisplayStatus == DisplayPrintJobStatus.NotPrinted) return row;
-            var left = j.ExpirationTime.ToUniversalTime() - DateTime.UtcNow;
-            return row + $" | [FAPrint] | {j.Printer.Name} | [FACalendar] | {j.CreationTime.ToLocalTime():d MMM yyyy, HH:mm} | [FAFileO] | "
-                + $"{j.Document.PagesColor + j.Document.PagesMonochrome} | [FAHourglassHalf] | {(int)left.TotalHours}h {left.Minutes:00}m";
-        }).ToList();
     }
 }

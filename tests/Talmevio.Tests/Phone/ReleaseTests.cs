@@ -97,7 +97,7 @@ namespace Talmevio.Tests.Phone
             lock (store.Gate)
             {
                 Assert.Equal(DisplayPrintJobStatus.Printed, store.Jobs.Single(job => job.Id == jobId).DisplayStatus);
-                Assert.True(!keep || store.Jobs.Any(job => job.OriginalId == jobId && job.DisplayStatus == DisplayPrintJobStatus.KeptReady));
+                Assert.Equal(keep, store.Jobs.Any(job => job.OriginalId == jobId && job.DisplayStatus == DisplayPrintJobStatus.KeptReady));
             }
 
             // Only a PrintReady or KeptReady row can be selected: the action bar stays hidden.

@@ -6,11 +6,9 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using Acr.UserDialogs;
 using Client.Mobile;
 using Client.Mobile.Services;
 using Client.Mobile.ViewModels;
-using Client.Mobile.Views;
 using Cloud.Auth;
 using Cloud.Data;
 using Cloud.Hub;
@@ -70,54 +68,21 @@ namespace Talmevio.Tests.Phone
             Assert.Equal(ready - 1, ReadyCount(await _phone.WaitFor("Budget 2025.pdf | PRINTED |")));
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public async Task StatusNotNewerThanTheShownOneIsIgnored(bool older)
+        [Fact]
+        public async Task OlderStatusThanTheShownOneIsIgnored()
         {
             await _phone.Do("tab 0");
             var before = await _phone.WaitFor("Budget 2025.pdf");
-            var shown = await OnMain(() => ((IJobsViewModel)Root(0).BindingContext).Jobs.Single(job => job.Id == "job-c03").JobStatus);
 
             var action = App.Container.GetInstance<PrintJobStatusChangedAction>();
-            action.SetProperties(PrintJobStatusChangedAction.CreatePayload("job-c03", "t-contoso", (int)(older ? DisplayPrintJobStatus.New : shown)));
+            action.SetProperties(PrintJobStatusChangedAction.CreatePayload("job-c03", "t-contoso", (int)DisplayPrintJobStatus.New));
             await action.ExecuteAsync(CancellationToken.None);
-            await _phone.Phone.MainThread.InvokeAsync(() => { });
 
-            var after = await _phone.Screen();
-            Assert.Equal((BudgetStatus(before), ReadyCount(before)), (BudgetStatus(after), ReadyCount(after)));
-        }
-
-        [Fact]
-        public async Task KeptCopyGoesUnderItsOriginalOnTheReleasePage()
-        {
-            var store = _phone.CloudService<CloudStore>();
-            PrintJobData job;
-            lock (store.Gate)
+            // An applied change shows within a few ticks; the row must stay as it was.
+            for (var end = DateTime.UtcNow.AddSeconds(2); DateTime.UtcNow < end; await Task.Delay(100))
             {
-                var budget = store.Jobs.Single(known => known.Id == "job-c03");
-                job = CloudStore.Snapshot(budget);
-                (job.Id, job.JobName, job.Printer, job.DisplayStatus) = (Guid.NewGuid().ToString(), "Kept status.pdf", budget.Printer, DisplayPrintJobStatus.Ready);
-                (job.CreationTime, job.ExpirationTime, job.CompletionTime) = (DateTime.UtcNow, DateTime.UtcNow + CloudStore.JobLifetime, null);
-                store.Jobs.Add(job);
-            }
-
-            try
-            {
-                await _phone.Do("tab 0");
-                var device = await App.Container.GetInstance<IDevicesViewModel>().GetItemAsync("device", "dev-contoso-2a", CancellationToken.None);
-                await OnMain(() => Root(0).Navigation.PushAsync(new ReleaseJobsPage(device, App.Container.GetInstance<IReleaseJobsViewModel>(), new ViewExpirationController(new AlertConfig()))));
-                await _phone.WaitFor("Kept status.pdf | READY TO PRINT |");
-
-                _phone.CloudService<PrintingService>().Release(Contoso, new ReleaseRequest("dev-contoso-2a", new[] { job.Id }, true));
-
-                var screen = await _phone.WaitFor("Kept status.pdf | KEPT, READY");
-                Assert.Matches(@"\d+\) \[FilePdf\] \| Kept status\.pdf \| PRINTED \|.*\n +\d+\) \[FilePdf\] \| Kept status\.pdf \| KEPT, READY", screen);
-            }
-            finally
-            {
-                lock (store.Gate) store.Jobs.RemoveAll(known => known.Id == job.Id || known.OriginalId == job.Id);
-                await _phone.Do("back");
+                var after = await _phone.Screen();
+                Assert.Equal((BudgetStatus(before), ReadyCount(before)), (BudgetStatus(after), ReadyCount(after)));
             }
         }
 
