@@ -88,7 +88,7 @@ namespace Phone
         public Task StartAsync() => MainThread.InvokeAsync(() =>
         {
             Xamarin.Essentials.Preferences.FilePath = Settings.PreferencesFile;
-            Xamarin.Essentials.DeviceDisplay.MainDisplayInfo = new Xamarin.Essentials.DisplayInfo(1080, 1920, 3);
+            Xamarin.Essentials.DeviceDisplay.MainDisplayInfo = new Xamarin.Essentials.DisplayInfo(1920);
             Device.PlatformServices = new PlatformServices(MainThread, Print);
             Device.Info = new ScreenInfo();
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResourcesProvider());

@@ -9,33 +9,22 @@ namespace Xamarin.Essentials
     public static class DeviceDisplay
     {
         /// <summary>
-        /// The main screen's size and density, set by the platform.
+        /// The main screen's height, set by the platform.
         /// </summary>
         public static DisplayInfo MainDisplayInfo { get; set; }
     }
 
     /// <summary>
-    /// A screen's size in pixels and its density.
+    /// A screen's height in pixels.
     /// </summary>
     public readonly struct DisplayInfo
     {
-        /// <summary>
-        /// A screen of the given size in pixels and density (pixels per device-independent unit).
-        /// </summary>
-        public DisplayInfo(double width, double height, double density)
+        public DisplayInfo(double height)
         {
-            Width = width;
             Height = height;
-            Density = density;
         }
-
-        /// <summary>The width in pixels.</summary>
-        public double Width { get; }
 
         /// <summary>The height in pixels.</summary>
         public double Height { get; }
-
-        /// <summary>Pixels per device-independent unit.</summary>
-        public double Density { get; }
     }
 }

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Client.Mobile.Config;
-using Client.Mobile.Extensions;
 using Client.Mobile.Resources;
 using Client.Mobile.Ui;
 using Talmevio.Contracts;

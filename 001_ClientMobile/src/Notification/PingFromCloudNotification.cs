@@ -13,12 +13,11 @@ namespace Client.Mobile.Notification
     public class PingFromCloudNotification : IMessagePresenter, IMessageTranslator
     {
         /// <summary>
-        /// The code names a string resource; a code with no resource is taken as the text itself.
-        /// The arguments fill its placeholders.
+        /// The code names a string resource; the arguments fill its placeholders.
         /// </summary>
         public string Translate(string messageCode, string[] messageArguments)
         {
-            var text = StringResources.ResourceManager.GetString(messageCode ?? "") ?? messageCode ?? "";
+            var text = StringResources.ResourceManager.GetString(messageCode);
             return messageArguments == null || messageArguments.Length == 0 ? text : string.Format(text, messageArguments);
         }
 

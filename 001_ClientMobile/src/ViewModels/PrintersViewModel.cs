@@ -7,7 +7,6 @@ using Client.Mobile.Authentication;
 using Xamarin.Forms;
 using System.Windows.Input;
 using Client.Mobile.Resources;
-using Client.Mobile.Ui;
 using Xamarin.Essentials;
 
 namespace Client.Mobile.ViewModels

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Client.Mobile.Abstractions;
 using Client.Mobile.Authentication;
-using Client.Mobile.Extensions;
 using Client.Mobile.Models;
 using Client.Mobile.Resources;
 using Client.Mobile.ViewModels;

@@ -42,7 +42,7 @@ namespace Talmevio.Network.Messaging
 
         public string[] MessageArguments { get; set; }
 
-        public virtual void SetProperties(MessagePayload payload)
+        public void SetProperties(MessagePayload payload)
         {
             MessageCode = payload.GetValue<string>(nameof(MessageCode));
             MessageArguments = payload.GetValue<string[]>(nameof(MessageArguments));

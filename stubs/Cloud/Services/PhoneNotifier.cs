@@ -50,7 +50,7 @@ namespace Cloud.Services
         public Task HelloAsync(string mobileId, CloudUser user, CancellationToken cancellationToken)
         {
             var payload = new NotificationPayload(typeof(NotificationMessageAction));
-            payload.AddProperty(nameof(NotificationMessageAction.MessageCode), "Hello {0}, this phone is connected.");
+            payload.AddProperty(nameof(NotificationMessageAction.MessageCode), "NotificationHelloClientMessage");
             payload.AddProperty(nameof(NotificationMessageAction.MessageArguments), new[] { user.DisplayName });
             return _publisher.Value.SendNotificationAsync(mobileId, payload, cancellationToken);
         }

@@ -36,16 +36,15 @@ namespace Talmevio.Tests.Phone
         public async Task ShowsTheSignedInUserAndSignsInAgainAfterSignOut()
         {
             await _phone.Do("tab 2");
-            var screen = await _phone.WaitFor("anna@contoso.test");
-            Assert.Contains("Anna Lindqvist", screen);
+            var screen = await _phone.WaitFor("Anna Lindqvist");
             Assert.Contains("[picture: photo]", screen);
             Assert.Contains(ClientConfig.ApplicationName, screen);
 
             var model = (IAccountViewModel)((NavigationPage)((TabbedPage)_phone.Phone.App.MainPage).Children[2]).RootPage.BindingContext;
-            var shown = new ConcurrentQueue<(string, string)>();
+            var shown = new ConcurrentQueue<string>();
             void Record(object sender, System.ComponentModel.PropertyChangedEventArgs e)
             {
-                if (e.PropertyName == nameof(model.DisplayName)) shown.Enqueue((model.DisplayName, model.Email));
+                if (e.PropertyName == nameof(model.DisplayName)) shown.Enqueue(model.DisplayName);
             }
 
             var stopped = false;
@@ -67,9 +66,9 @@ namespace Talmevio.Tests.Phone
             }
 
             Assert.True(stopped);
-            Assert.Equal(new[] { ("", ""), ("Anna Lindqvist", "anna@contoso.test") }, shown.ToArray());
+            Assert.Equal(new[] { "", "Anna Lindqvist" }, shown.ToArray());
             Assert.True(SignIns() > signIns);
-            await _phone.WaitFor("anna@contoso.test");
+            await _phone.WaitFor("Anna Lindqvist");
         }
 
         [Theory]

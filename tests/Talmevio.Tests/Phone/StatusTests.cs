@@ -120,7 +120,7 @@ namespace Talmevio.Tests.Phone
             {
                 await _phone.Do("tab 2");
                 await _phone.Tap(stop);
-                await _phone.WaitFor("anna@contoso.test");
+                await _phone.WaitFor("Anna Lindqvist");
             }
 
             Assert.False(await ConnectedAsync(false, 5));

@@ -11,8 +11,6 @@ namespace Talmevio.Contracts.ViewModels.PrinterVM
         public PrinterViewModel(Printer printer, List<Oaps> oaps)
         {
             Id = printer.Id;
-            Name = printer.Name;
-            Type = printer.Type;
             Oaps = oaps.Select(o => new OapsViewModel(o)).ToList();
         }
 
@@ -21,10 +19,6 @@ namespace Talmevio.Contracts.ViewModels.PrinterVM
         }
 
         public string Id { get; set; }
-
-        public string Name { get; set; }
-
-        public PrinterType Type { get; set; }
 
         public List<OapsViewModel> Oaps { get; set; } = new List<OapsViewModel>();
 
@@ -38,13 +32,7 @@ namespace Talmevio.Contracts.ViewModels.PrinterVM
     {
         public PrinterListItemViewModelBase(Printer printer)
         {
-            Id = printer.Id;
-            Type = printer.Type;
         }
-
-        public string Id { get; set; }
-
-        public PrinterType Type { get; set; }
     }
 
     /// <summary>
@@ -77,14 +65,8 @@ namespace Talmevio.Contracts.ViewModels.PrinterVM
         public OapsViewModel(Oaps oaps)
         {
             Id = oaps.Id;
-            Name = oaps.Name;
-            Comment = oaps.Comment;
         }
 
         public string Id { get; set; }
-
-        public string Name { get; set; }
-
-        public string Comment { get; set; }
     }
 }

@@ -1,7 +1,6 @@
 using System;
-using Client.Mobile.Models;
 
-namespace Client.Mobile.Extensions
+namespace Client.Mobile.Models
 {
     public static class UniqueJobExtensions
     {

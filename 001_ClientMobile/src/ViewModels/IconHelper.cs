@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using Client.Mobile.Ui;
 using Talmevio.Contracts;
 using Xamarin.Forms;
 
-namespace Client.Mobile.Ui
+namespace Client.Mobile.ViewModels
 {
     /// <summary>
     /// Picks the Gryphon glyphs and colours for printers and print jobs.
