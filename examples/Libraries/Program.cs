@@ -36,7 +36,8 @@ namespace Talmevio.Examples.Libraries
 
             var file = args[0];
             var bytes = File.ReadAllBytes(file);
-            Console.WriteLine($"{Path.GetFileName(file)}: PDF {bytes.IsPdf()}, JPEG {bytes.IsJfif()}, MIME type {MimeTypeMap.GetMimeType(Path.GetExtension(file))}");
+            var (isPdf, isJpeg) = (bytes.IsPdf(), bytes.IsJfif());
+            Console.WriteLine($"{Path.GetFileName(file)}: PDF {isPdf}, JPEG {isJpeg}, MIME type {MimeTypeMap.GetMimeType(Path.GetExtension(file))}");
 
             // The hub of the cloud stand-in, as its own settings name it.
             var settings = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "cloudsettings.json")));
@@ -61,7 +62,7 @@ namespace Talmevio.Examples.Libraries
                 await listening.Task;
 
                 // A document of a known type is ready to print; anything else failed.
-                var status = bytes.IsPdf() || bytes.IsJfif() ? DisplayPrintJobStatus.Ready : DisplayPrintJobStatus.Failed;
+                var status = isPdf || isJpeg ? DisplayPrintJobStatus.Ready : DisplayPrintJobStatus.Failed;
                 var payload = PrintJobStatusChangedAction.CreatePayload(Path.GetFileName(file), "t-example", (int)status);
                 await new IoTHubPublisher(config).SendNotificationAsync(clientId, payload, CancellationToken.None);
 
