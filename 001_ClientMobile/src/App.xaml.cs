@@ -190,10 +190,17 @@ namespace Client.Mobile
             if (auth.IsAuthenticating())
             {
                 // Token acquisition runs off the UI thread. The picker is shown only after
-                // AcquireTokenAsync completes, so it is reached signed in.
+                // AcquireTokenAsync completes, so it is reached signed in; a failed sign-in still
+                // shows it, and its own load alerts any failure.
                 Task.Run(async () =>  
                 {
-                    await auth.AcquireTokenAsync(System.Threading.CancellationToken.None);
+                    try
+                    {
+                        await auth.AcquireTokenAsync(System.Threading.CancellationToken.None);
+                    }
+                    catch (Exception)
+                    {
+                    }
                     // The continuation is not on the UI thread, so the page change is marshalled
                     // back to it.
                     Device.BeginInvokeOnMainThread(() =>

@@ -59,7 +59,7 @@ namespace Client.Mobile.Authentication
 
         public async Task PostAsync(string path, object data, CancellationToken cancellationToken)
         {
-            await SendAndCheckResultAsync(HttpMethod.Post, path, data, cancellationToken);
+            (await SendAndCheckResultAsync(HttpMethod.Post, path, data, cancellationToken)).Dispose();
         }
 
         public async Task<T> PostAsync<T>(string path, object data, CancellationToken cancellationToken)
@@ -69,7 +69,7 @@ namespace Client.Mobile.Authentication
 
         public async Task DeleteAsync(string path, CancellationToken cancellationToken)
         {
-            await SendAndCheckResultAsync(HttpMethod.Delete, path, cancellationToken);
+            (await SendAndCheckResultAsync(HttpMethod.Delete, path, cancellationToken)).Dispose();
         }
 
         public async Task<T> DeleteAsync<T>(string path, CancellationToken cancellationToken)
@@ -79,7 +79,7 @@ namespace Client.Mobile.Authentication
 
         public async Task PutAsync(string path, object data, CancellationToken cancellationToken)
         {
-            await SendAndCheckResultAsync(HttpMethod.Put, path, data, cancellationToken);
+            (await SendAndCheckResultAsync(HttpMethod.Put, path, data, cancellationToken)).Dispose();
         }
 
         public async Task<T> PutAsync<T>(string path, object data, CancellationToken cancellationToken)
@@ -96,8 +96,11 @@ namespace Client.Mobile.Authentication
         private async Task<T> SendCheckResultAndParseAsync<T>(HttpMethod method, string path, object data,
             CancellationToken cancellationToken)
         {
-            var response = await SendAndCheckResultAsync(method, path, data, cancellationToken);
-            return await ParseResponseMessage<T>(response, cancellationToken);
+            // The parsers read the whole body, so the response is disposed once parsed.
+            using (var response = await SendAndCheckResultAsync(method, path, data, cancellationToken))
+            {
+                return await ParseResponseMessage<T>(response, cancellationToken);
+            }
         }
         
         private async Task<HttpResponseMessage> SendAndCheckResultAsync(HttpMethod method, string path, 
@@ -150,6 +153,8 @@ namespace Client.Mobile.Authentication
             }
 
             reasonPhrase = string.IsNullOrWhiteSpace(reasonPhrase) ? response.ReasonPhrase : reasonPhrase;
+            // The failed response is not handed on, so it is released here.
+            response.Dispose();
             
             return Task.FromException(response.StatusCode == System.Net.HttpStatusCode.Unauthorized
                 ? new HttpUnauthorizedException(requestUri, reasonPhrase)

@@ -85,7 +85,16 @@ namespace Client.Mobile.ViewModels
         public bool LoggedIn
         {
             get => _loggedIn;
-            set => SetProperty(ref _loggedIn, value);
+            set
+            {
+                // The login button colours are computed from LoggedIn, so they change with it.
+                if (SetProperty(ref _loggedIn, value))
+                {
+                    OnPropertyChanged(nameof(LoginButtonBackgroundColor));
+                    OnPropertyChanged(nameof(LoginButtonBorderColor));
+                    OnPropertyChanged(nameof(LoginButtonTextColor));
+                }
+            }
         }
 
         public bool LoggedOut

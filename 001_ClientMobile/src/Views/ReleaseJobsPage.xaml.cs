@@ -64,6 +64,17 @@ namespace Client.Mobile.Views
             base.OnDisappearing();
         }
 
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            // A page taken off the navigation stack is not shown again, so it stops taking status
+            // messages.
+            if (Parent == null)
+            {
+                MessagingCenter.Unsubscribe<StatusUpdatedMessage>(this, "StatusUpdatedMessage");
+            }
+        }
+
         private void SearchBar_OnTextChanged(object sender, TextChangedEventArgs e)
         {
             if (_jobsViewModel != null)
@@ -198,7 +209,8 @@ namespace Client.Mobile.Views
         {
             // Update status if print and keep job already is being displayed
             bool foundPrintAndKeepJob = false;
-            foreach (var printAndKeepJob in job.PrintAndKeepJobs)
+            // A copy, because another kept copy may be added while a status change is awaited.
+            foreach (var printAndKeepJob in job.PrintAndKeepJobs.ToList())
             {
                 if (printAndKeepJob.JobId.Equals(jobId))
                 {
@@ -264,8 +276,9 @@ namespace Client.Mobile.Views
         private async Task UpdateStatus(UniqueJob job, DisplayPrintJobStatus newStatus)
         {
             // Fades only the visible cell whose job has this Id; the status is assigned between
-            // fade out and fade in so the new text appears while the label is invisible. If no
-            // cell is realised for the job, JobStatus is not changed here at all.
+            // fade out and fade in so the new text appears while the label is invisible. It is set
+            // again at the end, so a job with no realised cell (scrolled off or filtered out) keeps
+            // it too.
             var templateItemsViewProp = ItemsListView.GetType().GetRuntimeProperties().FirstOrDefault(info => info.Name == "TemplatedItems");
 
             if (templateItemsViewProp != null)
@@ -282,6 +295,8 @@ namespace Client.Mobile.Views
                     }
                 }
             }
+
+            job.JobStatus = newStatus;
         }
 
         // Update status label for PrintAndKeep job
@@ -304,7 +319,8 @@ namespace Client.Mobile.Views
                         if (printAndKeepJobsProp != null)
                         {
                             var printAndKeepJobsTemplatedItems = printAndKeepJobsProp.GetValue(printAndKeepListView);
-                            foreach (var printAndKeepItem in printAndKeepJobsTemplatedItems as ITemplatedItemsList<Cell>)
+                            // A copy too: a kept copy added during a fade changes these cells.
+                            foreach (var printAndKeepItem in (printAndKeepJobsTemplatedItems as ITemplatedItemsList<Cell>).ToList())
                             {
                                 if (printAndKeepItem.BindingContext != null && printAndKeepItem.BindingContext is PrintAndKeepJob && (printAndKeepItem.BindingContext as PrintAndKeepJob).JobId.Equals(printAndKeepJobId))
                                 {

@@ -35,6 +35,8 @@ namespace Client.Mobile.Views
         protected override void OnDisappearing()
         {
             zxing.IsAnalyzing = false;
+            // The camera is switched off too; OnAppearing switches it on again.
+            zxing.IsScanning = false;
             base.OnDisappearing();
         }
 
@@ -66,7 +68,12 @@ namespace Client.Mobile.Views
             Device.BeginInvokeOnMainThread(async () =>
             {
                 // Stops analysing first, so that repeated reads of the same code don't start
-                // overlapping lookups while this one is awaited.
+                // overlapping lookups while this one is awaited; results queued before that find
+                // analysing off and are dropped.
+                if (!zxing.IsAnalyzing)
+                {
+                    return;
+                }
                 zxing.IsAnalyzing = false;
 
                 try

@@ -42,9 +42,11 @@ namespace Talmevio.Tests.Phone
 
             var model = (IAccountViewModel)((NavigationPage)((TabbedPage)_phone.Phone.App.MainPage).Children[2]).RootPage.BindingContext;
             var shown = new ConcurrentQueue<string>();
+            var buttonColours = new ConcurrentQueue<string>();
             void Record(object sender, System.ComponentModel.PropertyChangedEventArgs e)
             {
                 if (e.PropertyName == nameof(model.DisplayName)) shown.Enqueue(model.DisplayName);
+                if (e.PropertyName == nameof(model.LoginButtonBackgroundColor)) buttonColours.Enqueue(model.LoginButtonBackgroundColor);
             }
 
             var stopped = false;
@@ -54,7 +56,7 @@ namespace Talmevio.Tests.Phone
             try
             {
                 await _phone.Tap("<Sign out>");
-                for (var i = 0; i < 150 && shown.Count < 2; i++) await Task.Delay(100);
+                for (var i = 0; i < 150 && (shown.Count < 2 || buttonColours.Count < 2); i++) await Task.Delay(100);
             }
             finally
             {
@@ -67,6 +69,8 @@ namespace Talmevio.Tests.Phone
 
             Assert.True(stopped);
             Assert.Equal(new[] { "", "Anna Lindqvist" }, shown.ToArray());
+            // The login button turns white when signed out and blue again once signed in.
+            Assert.Equal(new[] { "#FFFFFF", "#1E88E5" }, buttonColours.ToArray());
             Assert.True(SignIns() > signIns);
             await _phone.WaitFor("Anna Lindqvist");
         }

@@ -2,12 +2,18 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Client.Mobile;
 using Client.Mobile.Resources;
+using Client.Mobile.ViewModels;
 using Client.Mobile.Views;
 using Cloud.Data;
+using LightInject;
 using Talmevio.Contracts;
+using Talmevio.Network.Messaging.Messages;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Talmevio.Tests.Phone
@@ -105,6 +111,45 @@ namespace Talmevio.Tests.Phone
         }
 
         [Fact]
+        public async Task StatusChangeOfARowHiddenByTheSearchShowsOnceTheSearchIsCleared()
+        {
+            await Scan("qr-3b-temporary.png", "# Floor 3 MFP");
+            var job = ReleaseModel().Jobs.First();
+            var search = Regex.Match(await _phone.Tap("[search.png]"), @"(\d+)\) search:").Groups[1].Value;
+            Assert.DoesNotContain(job.JobName, await _phone.Do($"type {search} no such job"));
+
+            await SendStatusAsync(job.Id, null, DisplayPrintJobStatus.Failed);
+            Assert.Contains(job.JobName + " | FAILED", await _phone.Do($"type {search}"));
+        }
+
+        [Fact]
+        public async Task KeptCopyArrivingWhileAnotherCopysStatusChangesIsAddedWithoutAnError()
+        {
+            await Scan("qr-3b-temporary.png", "# Floor 3 MFP");
+            var job = ReleaseModel().Jobs.First();
+            await SendStatusAsync("copy-1-" + job.Id, job.Id, DisplayPrintJobStatus.KeptReady);
+            await _phone.WaitFor(job.JobName + " | KEPT, READY\n");
+
+            var console = Console.Out;
+            var errors = new StringWriter();
+            Console.SetOut(errors);
+            try
+            {
+                await SendStatusAsync("copy-1-" + job.Id, job.Id, DisplayPrintJobStatus.Printing);
+                await SendStatusAsync("copy-2-" + job.Id, job.Id, DisplayPrintJobStatus.KeptReady);
+                await _phone.WaitFor(job.JobName + " | PRINTING\n");
+                await Task.Delay(1000);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Equal(new[] { DisplayPrintJobStatus.Printing, DisplayPrintJobStatus.KeptReady }, job.PrintAndKeepJobs.Select(copy => copy.JobStatus));
+            Assert.DoesNotContain("[app error]", errors.ToString());
+        }
+
+        [Fact]
         public async Task ExpiredPageShowsTheAlertThenRunsItsActionUnlessCancelledFirst()
         {
             var config = new AlertConfig { Title = StringResources.PageExpiredTitle, Message = StringResources.PrintJobPageExpiredMessage, OkText = StringResources.AlertOkButton };
@@ -133,6 +178,18 @@ namespace Talmevio.Tests.Phone
             await _phone.WaitFor("[camera: scanning");
             await _phone.Do("scan " + Path.Combine(AppContext.BaseDirectory, "data", picture));
             return await _phone.WaitFor(shows);
+        }
+
+        private static IReleaseJobsViewModel ReleaseModel()
+            => (IReleaseJobsViewModel)((NavigationPage)((TabbedPage)Application.Current.MainPage).Children[1]).CurrentPage.BindingContext;
+
+        private static async Task SendStatusAsync(string jobId, string originalJobId, DisplayPrintJobStatus status)
+        {
+            var action = App.Container.GetInstance<PrintJobStatusChangedAction>();
+            action.SetProperties(originalJobId == null
+                ? PrintJobStatusChangedAction.CreatePayload(jobId, "t-contoso", (int)status)
+                : PrintJobStatusChangedAction.CreatePayload(jobId, originalJobId, "t-contoso", (int)status));
+            await action.ExecuteAsync(CancellationToken.None);
         }
 
         private string Toasts(int from)

@@ -7,7 +7,9 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using Client.Mobile.Abstractions;
 using Client.Mobile.Authentication;
+using Client.Mobile.Config;
 using Client.Mobile.Models;
 using Client.Mobile.ViewModels;
 using Client.Mobile.Views;
@@ -15,6 +17,7 @@ using Cloud.Auth;
 using Cloud.Data;
 using Cloud.Services;
 using LightInject;
+using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Talmevio.Contracts;
 using Xamarin.Forms;
 using Xunit;
@@ -123,6 +126,33 @@ namespace Talmevio.Tests.Phone
             File.Delete(path);
         }
 
+        [Fact]
+        public async Task AFileSharedWhileASignInFailsStillOpensThePrinters()
+        {
+            var path = TempFile($"signin-{Guid.NewGuid():N}.pdf", Pdf);
+            await _phone.WaitFor("tabs:");
+            var phoneAuthenticator = DependencyService.Get<IAuthenticator>();
+            DependencyService.RegisterSingleton<IAuthenticator>(new SigningIn(phoneAuthenticator));
+            // The next sign-in is a directory user that the print service does not know.
+            phoneAuthenticator.ClearAuthentication(ClientConfig.AuthResourceUri);
+            _phone.Phone.Settings.User = "stranger@contoso.test";
+            try
+            {
+                await _phone.Do($"share {path}");
+                await _phone.WaitFor("# Select printer");
+                await _phone.Tap("[Cancel]");
+                await _phone.WaitFor("tabs:");
+            }
+            finally
+            {
+                DependencyService.RegisterSingleton(phoneAuthenticator);
+                phoneAuthenticator.ClearAuthentication(ClientConfig.AuthResourceUri);
+                _phone.Phone.Settings.User = "anna@contoso.test";
+                await MobileApp.Container.GetInstance<ITokenAccessor<UserTokenAccessor>>().AcquireTokenAsync(CancellationToken.None);
+                File.Delete(path);
+            }
+        }
+
         [Theory]
         [InlineData(false, "!! Invalid document: The document could not be opened.")]
         [InlineData(true, "!! File too large: The file is too large to print. The maximum size is 20 MB.")]
@@ -189,6 +219,26 @@ namespace Talmevio.Tests.Phone
             var path = Path.Combine(Path.GetTempPath(), name);
             File.WriteAllBytes(path, content);
             return path;
+        }
+
+        /// <summary>
+        /// The phone's sign-in, reported as still running.
+        /// </summary>
+        private sealed class SigningIn : IAuthenticator
+        {
+            private readonly IAuthenticator _phone;
+
+            public SigningIn(IAuthenticator phone)
+            {
+                _phone = phone;
+            }
+
+            public Task<(AuthenticationResult, AuthenticationMethod)> AuthenticateAsync(string authority, string resource, string clientId, string returnUri)
+                => _phone.AuthenticateAsync(authority, resource, clientId, returnUri);
+
+            public void ClearAuthentication(string resource) => _phone.ClearAuthentication(resource);
+
+            public bool IsAuthenticating() => true;
         }
 
         /// <summary>
