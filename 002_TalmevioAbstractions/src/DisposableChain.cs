@@ -16,16 +16,15 @@ namespace Talmevio.Abstractions
 
         public void Dispose()
         {
-            try
+            // An item's exception is swallowed, and the remaining items are still disposed.
+            foreach (var disposable in _disposables)
             {
-                // The first exception is swallowed and stops the remaining items from being
-                // disposed.
-                foreach (var disposable in _disposables)
+                try
                 {
                     disposable.Dispose();
                 }
+                catch { }
             }
-            catch { }
         }
     }
 }

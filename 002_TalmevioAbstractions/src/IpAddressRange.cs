@@ -37,9 +37,10 @@ namespace Talmevio.Abstractions
             var start = IpAsInt(_start);
             var end = IpAsInt(_end);
 
-            for (var i = start; i <= end; i++)
+            // Counted as a long, so an end of 255.255.255.255 does not wrap the counter to zero.
+            for (var i = (long)start; i <= end; i++)
             {
-                yield return CreateIpAddress(i);
+                yield return CreateIpAddress((uint)i);
             }
         }
 

@@ -83,8 +83,12 @@ namespace Talmevio.Abstractions
                 subnetMaskBits.AddRange(bits);
             }
 
-            // A mask of all ones gives -1 here.
+            // A mask of all ones has no zero bit, so its prefix is all 32 bits.
             int index = subnetMaskBits.IndexOf(false);
+            if (index < 0)
+            {
+                index = 32;
+            }
 
             BitArray stuff = new BitArray(32, false);
             for (int i = 0; i < 32; i++)

@@ -12,6 +12,7 @@ public class NetworkTests
 {
     [Theory]
     [InlineData("10.0.37.5", "255.255.240.0", "10.0.32.0", "10.0.47.255", 4096)]
+    [InlineData("10.0.37.5", "255.255.255.255", "10.0.37.5", "10.0.37.5", 1)]
     public void SubnetRange(string ip, string mask, string first, string last, int count)
     {
         var range = IPAddress.Parse(ip).CreateSubnetRange(IPAddress.Parse(mask)).Select(a => a.ToString()).ToList();
@@ -23,6 +24,8 @@ public class NetworkTests
     {
         var range = new IpAddressRange(IPAddress.Parse("10.0.0.254"), IPAddress.Parse("10.0.1.1"));
         Assert.Equal(new[] { "10.0.0.254", "10.0.0.255", "10.0.1.0", "10.0.1.1" }, range.Select(a => a.ToString()));
+        var top = new IpAddressRange(IPAddress.Parse("255.255.255.254"), IPAddress.Parse("255.255.255.255"));
+        Assert.Equal(new[] { "255.255.255.254", "255.255.255.255" }, top.Select(a => a.ToString()));
         Assert.Throws<ArgumentException>(() => new IpAddressRange(IPAddress.Parse("10.0.1.0"), IPAddress.Parse("10.0.0.255")));
     }
 }
@@ -109,11 +112,11 @@ public class DisposalTests
     }
 
     [Fact]
-    public void ChainStopsAtFirstFailure()
+    public void ChainDisposesEveryItemPastAFailure()
     {
         var log = new List<string>();
         new DisposableChain(new Item(log, "a"), new Item(log, "b"), new Item(log, "bad"), new Item(log, "c")).Dispose();
-        Assert.Equal(new[] { "a", "b", "bad" }, log);
+        Assert.Equal(new[] { "a", "b", "bad", "c" }, log);
     }
 
     class One { }
