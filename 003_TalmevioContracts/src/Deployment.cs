@@ -43,8 +43,8 @@ namespace Talmevio.Contracts
         {
             get
             {
-                // A DriverId that parses as a Guid counts as IPP Everywhere.
-                return Guid.TryParse(DriverId, out var g);
+                // A real driver's DriverId is a Guid; any other id counts as IPP Everywhere.
+                return !Guid.TryParse(DriverId, out var g);
             }
         }
 

@@ -106,10 +106,11 @@ namespace Talmevio.Contracts
 
         public override int GetHashCode()
         {
-            // Overflow of the multiply wraps instead of throwing.
+            // Overflow of the multiply wraps instead of throwing. Equals holds for any compatible or
+            // missing CUPS version, so only the target goes into the hash.
             unchecked
             {
-                return ((int) Target*397) ^ (CupsVersion != null ? CupsVersion.GetHashCode() : 0);
+                return (int) Target*397;
             }
         }
     }

@@ -8,7 +8,8 @@ namespace Talmevio.Contracts
         public int Minor { get; set; }
         public int Build { get; set; }
         /// <summary>
-        /// Explicit because Revision is dropped.
+        /// Explicit because Revision is dropped. A version without a build part (Build -1) gets
+        /// build 0, so it converts back.
         /// </summary>
         public static explicit operator WindowsVersion(Version v)
         {
@@ -16,7 +17,7 @@ namespace Talmevio.Contracts
             {
                 Major=v.Major,
                 Minor=v.Minor,
-                Build=v.Build
+                Build=Math.Max(v.Build, 0)
             };
         }
 

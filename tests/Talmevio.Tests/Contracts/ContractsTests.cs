@@ -55,6 +55,13 @@ public class AccountingTests
         Assert.Equal(("user-1", "Redacted", true, 8), (d.UserEmail, d.PrintJobDocumentName, d.Deleted, d.PagesTotal));
         Assert.True(new AccountingData().IsRedacted());
     }
+
+    [Fact]
+    public void AuditedAccountingDataIsNotReadBackAsAPrinter()
+    {
+        var json = Newtonsoft.Json.JsonConvert.SerializeObject(new AuditLog { LogItemType = DocumentType.AccountingData });
+        Assert.NotEqual(DocumentType.Printer, Newtonsoft.Json.JsonConvert.DeserializeObject<AuditLog>(json).LogItemType);
+    }
 }
 
 public class DeviceTests
@@ -118,9 +125,10 @@ public class DeploymentTests
     {
         var d = new Deployment("drv", "KONICA minolta", "C300", "1.0", "", new TargetEnvironment());
         Assert.Matches("^drv_[0-9A-F-]{36}$", d.Id);
-        Assert.Equal(("winprint", false, "Konica Minolta | C300 | 1.0 | Windows"), (d.PrintProcessor, d.IsIppEveryWhere, d.ToString()));
+        Assert.Equal(("winprint", true, "Konica Minolta | C300 | 1.0 | Windows"), (d.PrintProcessor, d.IsIppEveryWhere, d.ToString()));
         Assert.Equal("<empty deployment> | Cups", new Deployment { TargetEnvironment = Cups(2, 2) }.ToString());
-        Assert.True(new Deployment { DriverId = Guid.NewGuid().ToString() }.IsIppEveryWhere);
+        // A real driver's id is a Guid: it prints with its driver file.
+        Assert.False(new Deployment { DriverId = Guid.NewGuid().ToString() }.IsIppEveryWhere);
     }
 
     [Fact]
@@ -163,6 +171,16 @@ public class DeploymentTests
         Assert.False(new TargetEnvironment().Equals(Cups(0, 0)));
         Assert.False(Cups(1, 0).Equals((object)"Cups 1.0"));
         Assert.True(new TargetEnvironment { Target = TargetSystem.Cups, CupsVersion = null }.Equals((object)Cups(9, 9)));
+        // Equal environments are found as hash keys too.
+        Assert.Contains(Cups(2, 2), new HashSet<TargetEnvironment> { Cups(2, 3) });
+        Assert.Contains(Cups(2, 2), new HashSet<TargetEnvironment> { new() { Target = TargetSystem.Cups, CupsVersion = null } });
+    }
+
+    [Fact]
+    public void WindowsVersionWithoutABuildConvertsBack()
+    {
+        Version version = (WindowsVersion)new Version(10, 0);
+        Assert.Equal(new Version(10, 0, 0), version);
     }
 }
 
