@@ -77,14 +77,16 @@ namespace Talmevio.Network.Messaging.IoTHub
                 }
                 catch (Microsoft.Azure.Devices.Client.Exceptions.DeviceNotFoundException)
                 {
-                    // The device is missing from the registry, so it is registered again and the
-                    // old client dropped; the next pass connects with the new key.
-                    _registration = await _registerClient.Invoke(_registration.ClientId, cancellationToken);
+                    // The device is missing from the registry, so its key is dropped with the old
+                    // client; the next pass registers it again and connects with the new key. That
+                    // registration runs inside the try, so a failed one is handled like any other
+                    // error instead of ending the loop.
+                    _registration = new IoTHubRegistration { ClientId = _registration.ClientId };
                     await CloseDeviceClientAsync(cancellationToken);
                 }
                 catch (Microsoft.Azure.Devices.Client.Exceptions.UnauthorizedException)
                 {
-                    _registration = await _registerClient.Invoke(_registration.ClientId, cancellationToken);
+                    _registration = new IoTHubRegistration { ClientId = _registration.ClientId };
                     await CloseDeviceClientAsync(cancellationToken);
                 }
                 catch (TimeoutException ex)
@@ -117,13 +119,20 @@ namespace Talmevio.Network.Messaging.IoTHub
                 {
                     _logger.LogError(ex, ex.Message);
                     // Unknown errors keep the client and wait five seconds so a repeating failure
-                    // does not spin the loop.
-                    await Task.Delay(TimeSpan.FromSeconds(5), cancellationToken);
+                    // does not spin the loop. Stopping during the wait ends it at once.
+                    try
+                    {
+                        await Task.Delay(TimeSpan.FromSeconds(5), cancellationToken);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                    }
                 }
             }
 
             // Stopping also closes the connection, so the hub no longer counts the device as connected.
             await CloseDeviceClientAsync(cancellationToken);
+            tokenSource.Dispose();
         }
 
         private async Task CloseDeviceClientAsync(CancellationToken cancellationToken)
@@ -183,8 +192,7 @@ namespace Talmevio.Network.Messaging.IoTHub
             catch (Exception ex)
             {
                 _logger.LogError(ex, "ClientNotificationHandler: " + ex.Message);
-                // The message is inserted unescaped, so quotes in it make the body invalid JSON.
-                return new MethodResponse(Encoding.UTF8.GetBytes($"{{\"message\":\"{ex.Message}\"}}"), 400);
+                return new MethodResponse(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { message = ex.Message })), 400);
             }
         }
 
@@ -199,7 +207,7 @@ namespace Talmevio.Network.Messaging.IoTHub
             catch (Exception ex)
             {
                 _logger.LogError(ex, "CreateDeviceClient: " + ex.Message);
-                Task.Delay(TimeSpan.FromSeconds(5), cancellationToken);
+                cancellationToken.WaitHandle.WaitOne(TimeSpan.FromSeconds(5));
                 // Rethrows so the receive loop handles the failure.
                 throw;
             }

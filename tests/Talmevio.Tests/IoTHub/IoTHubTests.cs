@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Channels;
@@ -69,7 +70,8 @@ namespace Talmevio.Tests.IoTHub
             var subscriber = new IoTHubClientSubscriber(registration, registerClient ?? RegisterAsync, container, NullLoggerFactory.Instance);
             var listening = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
             _ = subscriber.StartListeningAsync(() => listening.TrySetResult(), CancellationToken.None);
-            await listening.Task.WaitAsync(Wait);
+            // Long enough for a second try after the loop's five-second wait.
+            await listening.Task.WaitAsync(Wait * 3);
             return subscriber;
         }
 
@@ -151,6 +153,21 @@ namespace Talmevio.Tests.IoTHub
 
             var action = await receiver.Executed.Reader.ReadAsync().AsTask().WaitAsync(Wait);
             Assert.Equal(("job-1", 2, 1), (action.PrintJobId, action.NewStatus, registrations));
+        }
+
+        [Fact]
+        public async Task SubscriberWithWrongKeyGoesOnListeningWhenRegisteringAgainFailsOnce()
+        {
+            var clientId = NewId();
+            await _registry.AddOrGetClientRegistration(clientId);
+            var registrations = 0;
+            var receiver = new Receiver();
+            using var subscriber = await ListenAsync(receiver, clientId, RandomKey(), (id, token) =>
+                ++registrations == 1 ? throw new HttpRequestException("registry unreachable") : RegisterAsync(id, token));
+            await _publisher.SendNotificationAsync(clientId, PrintJobStatusChangedAction.CreatePayload("job-1", "tenant-1", 2), CancellationToken.None);
+
+            var action = await receiver.Executed.Reader.ReadAsync().AsTask().WaitAsync(Wait);
+            Assert.Equal(("job-1", 2), (action.PrintJobId, registrations));
         }
     }
 }
