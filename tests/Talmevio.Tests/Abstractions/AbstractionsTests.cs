@@ -87,6 +87,23 @@ public class SystemTypesTests
     [InlineData("No.Such.Type", null)]
     [InlineData(" ", null)]
     public void InferType(string name, Type expected) => Assert.Equal(expected, SystemTypes.InferType(name));
+
+    [Fact]
+    public void FullyPrefixedAssemblyIsLookedUpWithoutTheCompanyPrefix()
+    {
+        // An installation whose contracts assembly is named "Gryphon.Contracts".
+        System.Reflection.Assembly Resolve(object sender, ResolveEventArgs e)
+            => new System.Reflection.AssemblyName(e.Name).Name == "Gryphon.Contracts" ? typeof(Talmevio.Contracts.Device).Assembly : null;
+        AppDomain.CurrentDomain.AssemblyResolve += Resolve;
+        try
+        {
+            Assert.Equal(typeof(Talmevio.Contracts.Device), SystemTypes.InferType("Talmevio.Contracts.Device, Talmevio.Gryphon.Contracts"));
+        }
+        finally
+        {
+            AppDomain.CurrentDomain.AssemblyResolve -= Resolve;
+        }
+    }
 }
 
 public class DisposalTests
