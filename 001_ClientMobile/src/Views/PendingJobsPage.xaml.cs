@@ -141,7 +141,9 @@ namespace Client.Mobile.Views
                 // marshalled to the main thread.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    var job = _jobsViewModel.Jobs.FirstOrDefault(j => j.Id.Equals(message.PrintJobId));
+                    // Looked up in all items, not only those the search shows, so a hidden job's
+                    // status is kept for when it shows again.
+                    var job = _jobsViewModel.Items.FirstOrDefault(j => j.Id.Equals(message.PrintJobId));
                     // Only forward status changes are applied, so a late or repeated message
                     // cannot move a job back to an earlier status.
                     if (job != null && job.JobStatus < message.NewStatus)
@@ -160,7 +162,8 @@ namespace Client.Mobile.Views
         private async Task UpdateStatus(UniqueJob job, DisplayPrintJobStatus newStatus)
         {
             // ListView does not expose its created cells publicly, so TemplatedItems is read by
-            // reflection; if it is missing, no fade runs and the status stays unchanged.
+            // reflection; if it is missing, no fade runs. The status is set at the end either way,
+            // so a job with no realised cell (scrolled off or filtered out) keeps it too.
             var propertyInfo = ItemsListView.GetType().GetRuntimeProperties().FirstOrDefault(info => info.Name == "TemplatedItems");
             if (propertyInfo != null)
             {
@@ -179,6 +182,8 @@ namespace Client.Mobile.Views
                     }
                 }
             }
+
+            job.JobStatus = newStatus;
         }
 
         private async void ActiveTenant_OnSelectedIndexChanged(object sender, EventArgs e)

@@ -86,6 +86,28 @@ namespace Talmevio.Tests.Phone
         }
 
         [Fact]
+        public async Task StatusChangeOfAJobHiddenByTheSearchShowsOnceTheSearchIsCleared()
+        {
+            await Open();
+            var search = Regex.Match(await _phone.Tap("[search.png]"), @"(\d+)\) search:").Groups[1].Value;
+            try
+            {
+                Assert.DoesNotContain("Budget 2025.pdf", await _phone.Do($"type {search} Boarding"));
+                await _phone.SendStatusAsync("job-c03", null, DisplayPrintJobStatus.Printing);
+            }
+            finally
+            {
+                await _phone.Do($"type {search} ");
+                await _phone.Tap("[search.png]");
+            }
+
+            Assert.Contains("Budget 2025.pdf | PRINTING |", await _phone.WaitFor("(pull to refresh)"));
+            // The cloud never changed it: a reload shows it ready again for the other tests.
+            await _phone.Tap("(pull to refresh)");
+            await _phone.WaitFor("Budget 2025.pdf | READY |");
+        }
+
+        [Fact]
         public async Task SearchFiltersByNameReadyFirstThenByStatusNewestFirst()
         {
             await Open();

@@ -2,11 +2,16 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
+using Client.Mobile;
 using Cloud;
+using LightInject;
 using Microsoft.AspNetCore.Builder;
 using PCLAppConfig;
 using Phone;
+using Talmevio.Contracts;
+using Talmevio.Network.Messaging.Messages;
 using Xunit;
 
 namespace Talmevio.Tests.Phone
@@ -77,6 +82,19 @@ namespace Talmevio.Tests.Phone
         {
             var line = (await WaitFor(text)).Split('\n').First(l => l.Contains(text) && Regex.IsMatch(l, @"^\s*\d+\)"));
             return await Do(Regex.Match(line, @"\d+").Value);
+        }
+
+        /// <summary>
+        /// A job's status change from the cloud, handed to the app's status action as its
+        /// subscriber does.
+        /// </summary>
+        public async Task SendStatusAsync(string jobId, string originalJobId, DisplayPrintJobStatus status)
+        {
+            var action = App.Container.GetInstance<PrintJobStatusChangedAction>();
+            action.SetProperties(originalJobId == null
+                ? PrintJobStatusChangedAction.CreatePayload(jobId, "t-contoso", (int)status)
+                : PrintJobStatusChangedAction.CreatePayload(jobId, originalJobId, "t-contoso", (int)status));
+            await action.ExecuteAsync(CancellationToken.None);
         }
 
         public async Task DisposeAsync()

@@ -2,17 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Client.Mobile;
 using Client.Mobile.Resources;
 using Client.Mobile.ViewModels;
 using Client.Mobile.Views;
 using Cloud.Data;
-using LightInject;
 using Talmevio.Contracts;
-using Talmevio.Network.Messaging.Messages;
 using Xamarin.Forms;
 using Xunit;
 
@@ -118,7 +114,7 @@ namespace Talmevio.Tests.Phone
             var search = Regex.Match(await _phone.Tap("[search.png]"), @"(\d+)\) search:").Groups[1].Value;
             Assert.DoesNotContain(job.JobName, await _phone.Do($"type {search} no such job"));
 
-            await SendStatusAsync(job.Id, null, DisplayPrintJobStatus.Failed);
+            await _phone.SendStatusAsync(job.Id, null, DisplayPrintJobStatus.Failed);
             Assert.Contains(job.JobName + " | FAILED", await _phone.Do($"type {search}"));
         }
 
@@ -127,7 +123,7 @@ namespace Talmevio.Tests.Phone
         {
             await Scan("qr-3b-temporary.png", "# Floor 3 MFP");
             var job = ReleaseModel().Jobs.First();
-            await SendStatusAsync("copy-1-" + job.Id, job.Id, DisplayPrintJobStatus.KeptReady);
+            await _phone.SendStatusAsync("copy-1-" + job.Id, job.Id, DisplayPrintJobStatus.KeptReady);
             await _phone.WaitFor(job.JobName + " | KEPT, READY\n");
 
             var console = Console.Out;
@@ -135,8 +131,8 @@ namespace Talmevio.Tests.Phone
             Console.SetOut(errors);
             try
             {
-                await SendStatusAsync("copy-1-" + job.Id, job.Id, DisplayPrintJobStatus.Printing);
-                await SendStatusAsync("copy-2-" + job.Id, job.Id, DisplayPrintJobStatus.KeptReady);
+                await _phone.SendStatusAsync("copy-1-" + job.Id, job.Id, DisplayPrintJobStatus.Printing);
+                await _phone.SendStatusAsync("copy-2-" + job.Id, job.Id, DisplayPrintJobStatus.KeptReady);
                 await _phone.WaitFor(job.JobName + " | PRINTING\n");
                 await Task.Delay(1000);
             }
@@ -182,15 +178,6 @@ namespace Talmevio.Tests.Phone
 
         private static IReleaseJobsViewModel ReleaseModel()
             => (IReleaseJobsViewModel)((NavigationPage)((TabbedPage)Application.Current.MainPage).Children[1]).CurrentPage.BindingContext;
-
-        private static async Task SendStatusAsync(string jobId, string originalJobId, DisplayPrintJobStatus status)
-        {
-            var action = App.Container.GetInstance<PrintJobStatusChangedAction>();
-            action.SetProperties(originalJobId == null
-                ? PrintJobStatusChangedAction.CreatePayload(jobId, "t-contoso", (int)status)
-                : PrintJobStatusChangedAction.CreatePayload(jobId, originalJobId, "t-contoso", (int)status));
-            await action.ExecuteAsync(CancellationToken.None);
-        }
 
         private string Toasts(int from)
         {
