@@ -14,9 +14,5 @@ namespace Talmevio.Contracts
         public int Major { get; set; }
 
         public int Minor { get; set; }
-
-        public override bool Equals(object obj) => obj is CupsVersion other && other.Major == Major && other.Minor == Minor;
-
-        public override int GetHashCode() => Major * 397 ^ Minor;
     }
 }
