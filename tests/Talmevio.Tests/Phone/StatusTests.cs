@@ -4,19 +4,15 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
-using Client.Mobile;
 using Client.Mobile.Services;
 using Client.Mobile.ViewModels;
 using Cloud.Auth;
 using Cloud.Data;
 using Cloud.Hub;
 using Cloud.Services;
-using LightInject;
 using Talmevio.Contracts;
 using Talmevio.Network.Messaging.IoTHub;
-using Talmevio.Network.Messaging.Messages;
 using Xamarin.Forms;
 using Xunit;
 
@@ -74,9 +70,7 @@ namespace Talmevio.Tests.Phone
             await _phone.Do("tab 0");
             var before = await _phone.WaitFor("Budget 2025.pdf");
 
-            var action = App.Container.GetInstance<PrintJobStatusChangedAction>();
-            action.SetProperties(PrintJobStatusChangedAction.CreatePayload("job-c03", "t-contoso", (int)DisplayPrintJobStatus.New));
-            await action.ExecuteAsync(CancellationToken.None);
+            await _phone.SendStatusAsync("job-c03", null, DisplayPrintJobStatus.New);
 
             // An applied change shows within a few ticks; the row must stay as it was.
             for (var end = DateTime.UtcNow.AddSeconds(2); DateTime.UtcNow < end; await Task.Delay(100))
