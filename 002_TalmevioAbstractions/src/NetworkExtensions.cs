@@ -70,13 +70,13 @@ namespace Talmevio.Abstractions
         public static IpAddressRange CreateSubnetRange(this IPAddress ipAddress, IPAddress subnetMask)
         {
             // Each byte's bits are listed least significant first.
-            List<bool> ipAddressBits = ipAddress.GetAddressBytes().SelectMany(b => b.GetBytes()).ToList();
+            List<bool> ipAddressBits = ipAddress.GetAddressBytes().SelectMany(b => b.GetBits()).ToList();
             List<bool> subnetMaskBits = new List<bool>();
-            byte[] addressBytes = subnetMask.GetAddressBytes();
+            byte[] subnetMaskBytes = subnetMask.GetAddressBytes();
 
             for (int i = 0; i < 4; i++)
             {
-                bool[] bits = addressBytes[i].GetBytes().ToArray();
+                bool[] bits = subnetMaskBytes[i].GetBits().ToArray();
                 // Mask bits are reversed to most significant first, so IndexOf(false) gives the
                 // prefix length, e.g. 24 for 255.255.255.0.
                 Array.Reverse(bits);
@@ -90,16 +90,16 @@ namespace Talmevio.Abstractions
                 index = 32;
             }
 
-            BitArray stuff = new BitArray(32, false);
+            BitArray startBits = new BitArray(32, false);
             for (int i = 0; i < 32; i++)
             {
                 // Bit i is the (7 - i % 8)th from the top of its byte, so it is kept when that
                 // position lies within the prefix.
-                stuff[i] = i / 8 * 8 + 7 - i % 8 < index && ipAddressBits[i];
+                startBits[i] = i / 8 * 8 + 7 - i % 8 < index && ipAddressBits[i];
             }
 
             byte[] bytes = new byte[4];
-            stuff.CopyTo(bytes, 0);
+            startBits.CopyTo(bytes, 0);
 
             IPAddress start = new IPAddress(bytes);
 
@@ -122,7 +122,7 @@ namespace Talmevio.Abstractions
         /// <summary>
         /// Yields the eight bits of b, least significant first.
         /// </summary>
-        internal static IEnumerable<bool> GetBytes(this byte b)
+        internal static IEnumerable<bool> GetBits(this byte b)
         {
             for (var i = 0; i < 8; i++)
             {

@@ -30,23 +30,23 @@ namespace Talmevio.Abstractions
             }
 
             // Comma parts are trimmed; only the first two are used further on.
-            var array = assemblyQualifiedName.Split(',').Select(t => t.Trim()).ToArray();
+            var parts = assemblyQualifiedName.Split(',').Select(t => t.Trim()).ToArray();
 
-            if (array.Length == 1)
+            if (parts.Length == 1)
             {
-                var preparedNameArray = array[0].Split('.').ToArray();
+                var typeNameParts = parts[0].Split('.');
 
                 // Tries each dotted prefix of the name as an assembly name, shortest first, both
                 // bare and with a "Talmevio." prefix.
-                for (int i = 1; i < preparedNameArray.Length; i++)
+                for (int i = 1; i < typeNameParts.Length; i++)
                 {
-                    var foundType = Type.GetType(array[0] + ", " + string.Join(".", preparedNameArray.Take(i)));
+                    var foundType = Type.GetType(parts[0] + ", " + string.Join(".", typeNameParts.Take(i)));
                     if (foundType != null)
                     {
                         return foundType;
                     }
 
-                    foundType = Type.GetType(array[0] + ", Talmevio." + string.Join(".", preparedNameArray.Take(i)));
+                    foundType = Type.GetType(parts[0] + ", Talmevio." + string.Join(".", typeNameParts.Take(i)));
                     if (foundType != null)
                     {
                         return foundType;
@@ -56,15 +56,15 @@ namespace Talmevio.Abstractions
                 return null;
             }
 
-            var nameSpace = array[0];
-            var assemblyName = array[1];
+            var typeName = parts[0];
+            var assemblyName = parts[1];
             // Toggles the "Talmevio.Gryphon." prefix: "Talmevio." is removed if present, leaving
             // "Gryphon." plus the rest, otherwise the full prefix is added.
-            var fullyQualified = assemblyName.StartsWith("Talmevio.Gryphon.")
+            var alternateAssemblyName = assemblyName.StartsWith("Talmevio.Gryphon.")
                 ? assemblyName.Substring("Talmevio.".Length)
                 : "Talmevio.Gryphon." + assemblyName;
 
-            return Type.GetType(nameSpace + ", " + assemblyName) ?? Type.GetType(nameSpace + ", " + fullyQualified);
+            return Type.GetType(typeName + ", " + assemblyName) ?? Type.GetType(typeName + ", " + alternateAssemblyName);
         }
     }
 }

@@ -28,10 +28,7 @@ namespace Talmevio.Documents
 
             for (int i = 0; i < definition.Length; i++)
             {
-                var b = buffer[i];
-                var d = definition[i];
-
-                if (b != d) return false;
+                if (buffer[i] != definition[i]) return false;
             }
 
             return true;
