@@ -200,8 +200,8 @@ namespace Talmevio.Network.Messaging.IoTHub
         {
             try
             {
-                var authenticationMethodRaw = new DeviceAuthenticationWithRegistrySymmetricKey(_registration.ClientId, _registration.ClientKey);
-                _deviceClient = DeviceClient.Create(_registration.NotificationHostname, authenticationMethodRaw, Microsoft.Azure.Devices.Client.TransportType.Mqtt);
+                var authenticationMethod = new DeviceAuthenticationWithRegistrySymmetricKey(_registration.ClientId, _registration.ClientKey);
+                _deviceClient = DeviceClient.Create(_registration.NotificationHostname, authenticationMethod, Microsoft.Azure.Devices.Client.TransportType.Mqtt);
                 _deviceClient.SetConnectionStatusChangesHandler(ConnectionStatusChanges);
             }
             catch (Exception ex)
@@ -220,8 +220,7 @@ namespace Talmevio.Network.Messaging.IoTHub
 
         public async Task RegisterDefaultMethodHandlerAsync()
         {
-            var callback = new MethodCallback(ClientNotificationHandler);
-            await _deviceClient.SetMethodDefaultHandlerAsync(callback, null);
+            await _deviceClient.SetMethodDefaultHandlerAsync(ClientNotificationHandler, null);
         }
 
         public async Task<INotificationAction> GetNextActionAsync(CancellationToken cancellationToken)
@@ -272,8 +271,7 @@ namespace Talmevio.Network.Messaging.IoTHub
                     try
                     {
                         var messageData = receivedMessage.GetBytes();
-                        var payload = JsonConvert.DeserializeObject<MessagePayload>(Encoding.UTF8.GetString(messageData));
-                        return payload;
+                        return JsonConvert.DeserializeObject<MessagePayload>(Encoding.UTF8.GetString(messageData));
                     }
                     catch (Exception ex)
                     {
@@ -471,13 +469,13 @@ namespace Talmevio.Network.Messaging.IoTHub
             var result = new List<string>();
             // Ids containing a quote are dropped because they would break the quoted IN list; if
             // none remain, the query is not sent.
-            var subscirberPredicate = string.Join("', '", clientIds.Where(id => id == null || !id.Contains("'")).ToArray());
-            if (string.IsNullOrWhiteSpace(subscirberPredicate))
+            var subscriberPredicate = string.Join("', '", clientIds.Where(id => id == null || !id.Contains("'")));
+            if (string.IsNullOrWhiteSpace(subscriberPredicate))
             {
                 return result;
             }
 
-            var query = $"SELECT * FROM devices where deviceId in ['{subscirberPredicate}']";
+            var query = $"SELECT * FROM devices where deviceId in ['{subscriberPredicate}']";
             var azureQuery = _registryManager.CreateQuery(query);
             while (azureQuery.HasMoreResults)
             {
