@@ -8,11 +8,11 @@ namespace Talmevio.Network.Messaging.Messages
     /// </summary>
     public class RequestApplicationExitAction : INotificationAction
     {
-        private readonly INotificationExecution<RequestApplicationExitAction> _authenticationRequest;
+        private readonly INotificationExecution<RequestApplicationExitAction> _actionExecution;
 
-        public RequestApplicationExitAction(INotificationExecution<RequestApplicationExitAction> authenticationRequest)
+        public RequestApplicationExitAction(INotificationExecution<RequestApplicationExitAction> actionExecution)
         {
-            _authenticationRequest = authenticationRequest;
+            _actionExecution = actionExecution;
         }
 
         public string Topic { get; set; }
@@ -26,7 +26,7 @@ namespace Talmevio.Network.Messaging.Messages
         public string Environment { get; set; }
 
         public async Task ExecuteAsync(CancellationToken cancellationToken)
-            => await _authenticationRequest.NotificationExecuteAsync(this, cancellationToken);
+            => await _actionExecution.NotificationExecuteAsync(this, cancellationToken);
 
         /// <summary>
         /// Only the "Environment" key is read. The receiver acts on whatever string the sender put

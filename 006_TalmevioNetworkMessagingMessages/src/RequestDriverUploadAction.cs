@@ -8,11 +8,11 @@ namespace Talmevio.Network.Messaging.Messages
     /// </summary>
     public class RequestDriverUploadAction : INotificationAction
     {
-        private readonly INotificationExecution<RequestDriverUploadAction> _authenticationRequest;
+        private readonly INotificationExecution<RequestDriverUploadAction> _actionExecution;
 
-        public RequestDriverUploadAction(INotificationExecution<RequestDriverUploadAction> authenticationRequest)
+        public RequestDriverUploadAction(INotificationExecution<RequestDriverUploadAction> actionExecution)
         {
-            _authenticationRequest = authenticationRequest;
+            _actionExecution = actionExecution;
         }
 
         public string Topic { get; set; }
@@ -21,7 +21,7 @@ namespace Talmevio.Network.Messaging.Messages
         public string TenantId { get; set; }
 
         public async Task ExecuteAsync(CancellationToken cancellationToken)
-            => await _authenticationRequest.NotificationExecuteAsync(this, cancellationToken);
+            => await _actionExecution.NotificationExecuteAsync(this, cancellationToken);
 
         /// <summary>
         /// TenantId is the only value carried. The key comes from nameof, so it follows any rename

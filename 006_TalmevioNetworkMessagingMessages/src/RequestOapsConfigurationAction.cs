@@ -8,11 +8,11 @@ namespace Talmevio.Network.Messaging.Messages
     /// </summary>
     public class RequestOapsConfigurationAction : INotificationAction
     {
-        private readonly INotificationExecution<RequestOapsConfigurationAction> _authenticationRequest;
+        private readonly INotificationExecution<RequestOapsConfigurationAction> _actionExecution;
 
-        public RequestOapsConfigurationAction(INotificationExecution<RequestOapsConfigurationAction> authenticationRequest)
+        public RequestOapsConfigurationAction(INotificationExecution<RequestOapsConfigurationAction> actionExecution)
         {
-            _authenticationRequest = authenticationRequest;
+            _actionExecution = actionExecution;
         }
 
         public string Topic { get; set; }
@@ -32,7 +32,7 @@ namespace Talmevio.Network.Messaging.Messages
         public bool Collate { get; set; }
 
         public async Task ExecuteAsync(CancellationToken cancellationToken)
-            => await _authenticationRequest.NotificationExecuteAsync(this, cancellationToken);
+            => await _actionExecution.NotificationExecuteAsync(this, cancellationToken);
 
         /// <summary>
         /// The read order of keys differs from the write order in CreatePayload. Values are matched
