@@ -64,7 +64,7 @@ namespace Client.Mobile
             DependencyService.Register<IKeyboardHelper>();
 
             //Configuration Service
-            Container.RegisterInstance<IMessageHandlerFactory<Models.Configuration>>(new MessageHandlerFactory<Models.Configuration>(ClientConfig.CongigurationService), "configService");
+            Container.RegisterInstance<IMessageHandlerFactory<Models.Configuration>>(new MessageHandlerFactory<Models.Configuration>(ClientConfig.ConfigurationService), "configService");
 
             //GraphApi Service
             Container.RegisterInstance<IMessageHandlerFactory<GraphApi>>(

@@ -16,15 +16,15 @@ namespace Client.Mobile.Authentication
     public class WebApiClient : HttpClientBase
     {
         private readonly string _accessToken;
-        private readonly string _authenticationSchema;
+        private readonly string _authenticationScheme;
 
         public WebApiClient(
             string accessToken,
-            string authenticationSchema,
+            string authenticationScheme,
             IMessageHandlerFactory factory) : base(factory)
         {
             _accessToken = accessToken;
-            _authenticationSchema = authenticationSchema;
+            _authenticationScheme = authenticationScheme;
         }
 
         protected override async Task<HttpRequestMessage> CreateRequestMessage(
@@ -32,20 +32,20 @@ namespace Client.Mobile.Authentication
             CancellationToken cancellationToken)
         {
             var message = new HttpRequestMessage(HttpMethod.Post, requestUri);
-            // Runs synchronously despite the name; a missing token throws here while the request
+            // Runs synchronously; a missing token throws here while the request
             // is still being built.
-            AddHeadersAsync(message.Headers, cancellationToken);
+            AddHeaders(message.Headers, cancellationToken);
             return message;
         }
 
-        private void AddHeadersAsync(HttpRequestHeaders headers,
+        private void AddHeaders(HttpRequestHeaders headers,
             CancellationToken cancellationToken)
         {
-            headers.Authorization = CreateAuthorizationHeaderAsync(cancellationToken);
+            headers.Authorization = CreateAuthorizationHeader(cancellationToken);
         }
 
 
-        private AuthenticationHeaderValue CreateAuthorizationHeaderAsync(
+        private AuthenticationHeaderValue CreateAuthorizationHeader(
             CancellationToken cancellationToken)
         {
             if (string.IsNullOrWhiteSpace(_accessToken))
@@ -53,7 +53,7 @@ namespace Client.Mobile.Authentication
                 throw new HttpClientException(HttpStatusCode.InternalServerError, "Access token missing");
             }
 
-            return new AuthenticationHeaderValue(_authenticationSchema, _accessToken);
+            return new AuthenticationHeaderValue(_authenticationScheme, _accessToken);
         }
         protected override async Task<HttpRequestMessage> CreateRequestMessage(
             Uri requestUri,
@@ -70,7 +70,7 @@ namespace Client.Mobile.Authentication
             {
                 Content = content
             };
-            AddHeadersAsync(message.Headers, cancellationToken);
+            AddHeaders(message.Headers, cancellationToken);
             return message;
         }
 

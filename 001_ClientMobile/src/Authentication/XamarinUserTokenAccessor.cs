@@ -14,7 +14,7 @@ namespace Client.Mobile.Authentication
     public class XamarinUserTokenAccessor : UserTokenAccessor
     {
         private readonly IAuthenticator _authenticator;
-        private readonly IMessageHandlerFactory _messageHandler;
+        private readonly IMessageHandlerFactory _messageHandlerFactory;
         private readonly IActiveTenantAccessor _activeTenantAccessor;
 
         /// <summary>
@@ -29,10 +29,10 @@ namespace Client.Mobile.Authentication
         private static DateTime _currentTokensExpires = DateTime.MinValue;
 
         public XamarinUserTokenAccessor(
-            IMessageHandlerFactory<Models.Configuration> messageHandler,
+            IMessageHandlerFactory<Models.Configuration> messageHandlerFactory,
             IActiveTenantAccessor activeTenantAccessor)
         {
-            _messageHandler = messageHandler;
+            _messageHandlerFactory = messageHandlerFactory;
             _activeTenantAccessor = activeTenantAccessor;
             _authenticator = DependencyService.Get<IAuthenticator>();
         }
@@ -52,7 +52,7 @@ namespace Client.Mobile.Authentication
                 if (authenticationMethod == AuthenticationMethod.INTERACTIVE || _currentTokensExpires < DateTime.UtcNow)
                 {
                     // Calls the backend with the directory token itself as the bearer token.
-                    var webApiClient = new WebApiClient(authResult.AccessToken, AuthenticationScheme, _messageHandler);
+                    var webApiClient = new WebApiClient(authResult.AccessToken, AuthenticationScheme, _messageHandlerFactory);
                     _currentTokens = await webApiClient.PostAsync<TalmevioUserToken[]>("mobileapp/registerlogin", null, CancellationToken.None);
                     _currentTokensExpires = DateTime.UtcNow.AddMinutes(30);
                     _activeTenantAccessor.SetTenants(_currentTokens);

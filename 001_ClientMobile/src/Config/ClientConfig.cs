@@ -32,7 +32,7 @@ namespace Client.Mobile.Config
 
         public static string GraphResourceUri => AppSettings?["GraphResourceUri"];
 
-        public static string CongigurationService => AppSettings?["ConfigurationService"];
+        public static string ConfigurationService => AppSettings?["ConfigurationService"];
 
         public static string PrintingService => AppSettings?["PrintingService"];
 

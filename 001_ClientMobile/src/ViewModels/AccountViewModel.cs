@@ -16,7 +16,7 @@ namespace Client.Mobile.ViewModels
     /// </summary>
     public class AccountViewModel : CollectionBaseViewModel<AccountInfo>, IAccountViewModel
     {
-        #region Contructor
+        #region Constructor
         public AccountViewModel(
             ITokenAccessor<UserTokenAccessor> userTokenAccessor, 
             IMessageHandlerFactory<AccountInfo> accountMessageHandlerFactory,
@@ -143,8 +143,7 @@ namespace Client.Mobile.ViewModels
                     Email = ai.Email;
                     DisplayName = ai.DisplayName;
 
-                    var ts = await thumbnailTask;
-                    ThumbnailSource = ts;
+                    ThumbnailSource = await thumbnailTask;
 
                 });
             }

@@ -211,24 +211,18 @@ namespace Client.Mobile.ViewModels
 
         protected async Task<TRsp> PostItemAsync<TRsp>(string path, T item, CancellationToken cancellationToken)
         {
-            var rv = await AuthWebClient.PostAsync<TRsp>(path, item, cancellationToken);
-
-            return rv;
+            return await AuthWebClient.PostAsync<TRsp>(path, item, cancellationToken);
         }
 
         public async Task<TRsp> DeleteItemAsync<TRsp>(string path, T item, CancellationToken cancellationToken)
         {
             // The URL is built from the item's UniqueId.
-            var rv = await AuthWebClient.DeleteAsync<TRsp>($"{path}/{item.UniqueId}", cancellationToken);
-
-            return rv;
+            return await AuthWebClient.DeleteAsync<TRsp>($"{path}/{item.UniqueId}", cancellationToken);
         }
 
         protected async Task<TRsp> PutItemAsync<TRsp>(string path, T item, CancellationToken cancellationToken)
         {
-            var rv = await AuthWebClient.PutAsync<TRsp>(path, item, cancellationToken);
-
-            return rv;
+            return await AuthWebClient.PutAsync<TRsp>(path, item, cancellationToken);
         }
 
 

@@ -9,12 +9,12 @@ namespace Client.Mobile.ViewModels
     public interface IBaseViewModel
     {
         /// <summary>
-        /// <see cref="ViewModelBase.Ui"/>
+        /// <see cref="BaseViewModel.Ui"/>
         /// </summary>
         Theme Ui { get; }
         
         /// <summary>
-        /// <see cref="ViewModelBase.IsBusy"/>
+        /// <see cref="BaseViewModel.IsBusy"/>
         /// </summary>
         bool IsBusy { get; set; }
 
@@ -24,12 +24,12 @@ namespace Client.Mobile.ViewModels
         event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// <see cref="ViewModelBase.ShowShortAlert"/>
+        /// <see cref="BaseViewModel.ShowShortAlert"/>
         /// </summary>
         void ShowShortAlert(string msg);
         
         /// <summary>
-        /// <see cref="ViewModelBase.ShowLongAlert"/>
+        /// <see cref="BaseViewModel.ShowLongAlert"/>
         /// </summary>
         void ShowLongAlert(string msg);
     }

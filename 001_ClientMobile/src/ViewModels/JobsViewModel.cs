@@ -66,22 +66,22 @@ namespace Client.Mobile.ViewModels
         private void UpdateWaitingJobsLabelOnLoad()
         {
             int? numberOfReadyJobs = Items?.Count(j => j.DisplayStatus == DisplayPrintJobStatus.Ready);
-            int? numberOfProessingJobs = Items?.Count(j => j.DisplayStatus == DisplayPrintJobStatus.Processing);
-            UpdateWaitingJobsLabel(numberOfReadyJobs, numberOfProessingJobs);
+            int? numberOfProcessingJobs = Items?.Count(j => j.DisplayStatus == DisplayPrintJobStatus.Processing);
+            UpdateWaitingJobsLabel(numberOfReadyJobs, numberOfProcessingJobs);
         }
 
         public void UpdateWaitingJobsLabelOnStatusUpdate()
         {
             int? numberOfReadyJobs = Items?.Count(j => j.JobStatus == DisplayPrintJobStatus.Ready);
-            int? numberOfProessingJobs = Items?.Count(j => j.JobStatus == DisplayPrintJobStatus.Processing);
-            UpdateWaitingJobsLabel(numberOfReadyJobs, numberOfProessingJobs);
+            int? numberOfProcessingJobs = Items?.Count(j => j.JobStatus == DisplayPrintJobStatus.Processing);
+            UpdateWaitingJobsLabel(numberOfReadyJobs, numberOfProcessingJobs);
         }
 
         /// <summary>
         /// With 0 ready jobs the ready text stays the "no jobs" string. With 0 processing jobs
         /// nothing is appended, e.g. 2 ready and 0 processing gives only the several-ready text.
         /// </summary>
-        private void UpdateWaitingJobsLabel(int? numberOfReadyJobs, int? numberOfProessingJobs)
+        private void UpdateWaitingJobsLabel(int? numberOfReadyJobs, int? numberOfProcessingJobs)
         {
             var numberOfReadyText = StringResources.JobsViewNoJobsReady;
 
@@ -99,15 +99,15 @@ namespace Client.Mobile.ViewModels
 
             var numberOfProcessingText = "";
 
-            if (numberOfProessingJobs != null)
+            if (numberOfProcessingJobs != null)
             {
-                if (numberOfProessingJobs == 1)
+                if (numberOfProcessingJobs == 1)
                 {
                     numberOfProcessingText = ",  " + StringResources.JobsViewOneJobProcessing;
                 }
-                else if (numberOfProessingJobs > 1)
+                else if (numberOfProcessingJobs > 1)
                 {
-                    numberOfProcessingText = ",  " + string.Format(StringResources.JobsViewSeveralJobsProcessing, numberOfProessingJobs);
+                    numberOfProcessingText = ",  " + string.Format(StringResources.JobsViewSeveralJobsProcessing, numberOfProcessingJobs);
                 }
             }
 
@@ -191,12 +191,11 @@ namespace Client.Mobile.ViewModels
                     // Records the loaded status in JobStatus, which
                     // UpdateWaitingJobsLabelOnStatusUpdate counts.
                     item.JobStatus = item.DisplayStatus;
-                    var parsedJob = item;
                     // The parsed icon and colour are kept separately so DeSelect can restore them
                     // after the check mark set by Select.
-                    parsedJob.PrintJobIcon = parsedJob.PrintJobIconParsed = IconHelper.GetIconFromJobName(parsedJob.JobName);
-                    parsedJob.PrintJobIconColor = parsedJob.PrintJobIconColorParsed =
-                        IconHelper.GetJobIconColor(parsedJob.PrintJobIcon);
+                    item.PrintJobIcon = item.PrintJobIconParsed = IconHelper.GetIconFromJobName(item.JobName);
+                    item.PrintJobIconColor = item.PrintJobIconColorParsed =
+                        IconHelper.GetJobIconColor(item.PrintJobIcon);
                 }
 
                 OnPropertyChanged(nameof(Jobs));

@@ -23,22 +23,22 @@ namespace Client.Mobile.ViewModels
         private const string RECENT_PRINTER_BASE_KEY = "recentlyUsedPrinter";
         private const int MAX_RECENT_PRINTERS = 3;
 
-        private Thickness _documenTitlePadding = new Thickness(7, 0, 7, 0);
+        private Thickness _documentTitlePadding = new Thickness(7, 0, 7, 0);
         public Thickness DocumentTitlePadding
         {
-            get { return _documenTitlePadding; }
+            get { return _documentTitlePadding; }
             set { 
-                _documenTitlePadding = value;
+                _documentTitlePadding = value;
                 OnPropertyChanged(nameof(DocumentTitlePadding));
                 }
         }
 
-        private double _documenTitleHeightRequest = 50;
+        private double _documentTitleHeightRequest = 50;
         public double DocumentTitleHeightRequest
         {
-            get { return _documenTitleHeightRequest; }
+            get { return _documentTitleHeightRequest; }
             set { 
-                _documenTitleHeightRequest = value;
+                _documentTitleHeightRequest = value;
                 OnPropertyChanged(nameof(DocumentTitleHeightRequest));
             }
         }
