@@ -171,18 +171,18 @@ namespace Client.Mobile
                                            string mimeType,
                                            Action onPrintPageFinished = null)
         {
-            var postAction = Container.GetInstance<PrintersPage>();
-            postAction.FilePath = filepath;
-            postAction.JobName = jobName;
-            postAction.MimeType = mimeType;
-            postAction.OnPageFinished = onPrintPageFinished;
+            var printersPage = Container.GetInstance<PrintersPage>();
+            printersPage.FilePath = filepath;
+            printersPage.JobName = jobName;
+            printersPage.MimeType = mimeType;
+            printersPage.OnPageFinished = onPrintPageFinished;
 
             // Used only for the bar colours.
-            var mainviewModel = Container.GetInstance<IMainViewModel>();
-            var printersNavPage = new NavigationPage(postAction);
+            var mainViewModel = Container.GetInstance<IMainViewModel>();
+            var printersNavPage = new NavigationPage(printersPage);
             printersNavPage.Title = "Printers";
-            printersNavPage.BarBackgroundColor = mainviewModel.Ui.ColorDarkestGray;
-            printersNavPage.BarTextColor = mainviewModel.Ui.ListViewHeaderTextColor;
+            printersNavPage.BarBackgroundColor = mainViewModel.Ui.ColorDarkestGray;
+            printersNavPage.BarTextColor = mainViewModel.Ui.ListViewHeaderTextColor;
 
             // The registration must stay XamarinUserTokenAccessor, or the cast yields null and the
             // next line throws.

@@ -99,7 +99,7 @@ namespace Client.Mobile.Views
             // status are ignored.
             if (job.JobStatus == DisplayPrintJobStatus.New || job.JobStatus == DisplayPrintJobStatus.Ready)
             {
-                _jobsViewModel.ToggleSelection(e.Item as UniqueJob);
+                _jobsViewModel.ToggleSelection(job);
             }
         }
 

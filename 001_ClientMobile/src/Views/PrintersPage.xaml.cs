@@ -1,5 +1,4 @@
 using System;
-using Client.Mobile.ViewModels;
 using System.IO;
 using System.Net;
 using System.Threading.Tasks;
@@ -195,8 +194,7 @@ namespace Client.Mobile.Views
         /// </summary>
         private async void OnPrinterTapped(object sender, ItemTappedEventArgs eventArgs)
         {
-            var item = eventArgs.Item;
-            if (!(item is UniquePrinter printer))
+            if (!(eventArgs.Item is UniquePrinter printer))
                 return;
 
             // A job is already being submitted, so the tap only restores the highlight on that
@@ -258,7 +256,7 @@ namespace Client.Mobile.Views
                         message = GetServerDownMessage();
                         break;
                     default:
-                        message = GetJobSubmissionFaileMessage(httpEx.StatusCode);
+                        message = GetJobSubmissionFailedMessage(httpEx.StatusCode);
                         break;
                 }
             }
@@ -266,7 +264,7 @@ namespace Client.Mobile.Views
             {
                 // Non-HTTP failures reuse the status-code alert with BadRequest, then replace the
                 // title with the generic failure title.
-                message = GetJobSubmissionFaileMessage(HttpStatusCode.BadRequest);
+                message = GetJobSubmissionFailedMessage(HttpStatusCode.BadRequest);
                 message.Title = StringResources.AlertFailedTitle;
             }
             finally
@@ -315,7 +313,7 @@ namespace Client.Mobile.Views
             };
         }
 
-        private AlertConfig GetJobSubmissionFaileMessage(HttpStatusCode statusCode)
+        private AlertConfig GetJobSubmissionFailedMessage(HttpStatusCode statusCode)
         {
             return new AlertConfig
             {

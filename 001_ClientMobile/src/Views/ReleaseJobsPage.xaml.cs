@@ -109,7 +109,7 @@ namespace Client.Mobile.Views
             if (job.JobStatus == DisplayPrintJobStatus.PrintReady ||
                 job.JobStatus == DisplayPrintJobStatus.KeptReady)
             {
-                _jobsViewModel.ToggleSelection(e.Item as UniqueJob);
+                _jobsViewModel.ToggleSelection(job);
             }
         }
 
@@ -205,7 +205,7 @@ namespace Client.Mobile.Views
         }
 
         // Update PrintAndKeep status
-        private async Task UpdatePrintAndKeepJob(UniqueJob job, string jobId, DisplayPrintJobStatus newStataus)
+        private async Task UpdatePrintAndKeepJob(UniqueJob job, string jobId, DisplayPrintJobStatus newStatus)
         {
             // Update status if print and keep job already is being displayed
             bool foundPrintAndKeepJob = false;
@@ -218,16 +218,16 @@ namespace Client.Mobile.Views
                     // Same forward-only rule as for job statuses; the caller-facing status is set
                     // again after the animated update so the entry holds it even when no cell is
                     // shown.
-                    if (printAndKeepJob.JobStatus < newStataus)
+                    if (printAndKeepJob.JobStatus < newStatus)
                     {
-                        await UpdatePrintAndKeepJobStatus(job, jobId, newStataus);
-                        printAndKeepJob.JobStatus = newStataus;
+                        await UpdatePrintAndKeepJobStatus(job, jobId, newStatus);
+                        printAndKeepJob.JobStatus = newStatus;
                     }
                 }
             }
 
             // Add print and keep job to list if it doesn't exist and the status is valid
-            if (!foundPrintAndKeepJob && newStataus <= DisplayPrintJobStatus.AttentionRequired)
+            if (!foundPrintAndKeepJob && newStatus <= DisplayPrintJobStatus.AttentionRequired)
             {
                 job.PrintAndKeepJobs.Add(new PrintAndKeepJob()
                 {
@@ -235,7 +235,7 @@ namespace Client.Mobile.Views
                     PrintJobName = job.JobName,
                     PrintJobIcon = job.PrintJobIconParsed,
                     PrintJobIconColor = job.PrintJobIconColorParsed,
-                    JobStatus = newStataus
+                    JobStatus = newStatus
                 });
 
                 job.UpdateHasPrintAndKeepJobs();
@@ -324,13 +324,13 @@ namespace Client.Mobile.Views
                             {
                                 if (printAndKeepItem.BindingContext != null && printAndKeepItem.BindingContext is PrintAndKeepJob && (printAndKeepItem.BindingContext as PrintAndKeepJob).JobId.Equals(printAndKeepJobId))
                                 {
-                                    Label printAndKeeJobStatus = (printAndKeepItem.FindByName("PrintAndKeeJobStatus") as Label);
-                                    await printAndKeeJobStatus.FadeTo(0, _fadeOutTime);
+                                    Label printAndKeepJobStatus = (printAndKeepItem.FindByName("PrintAndKeeJobStatus") as Label);
+                                    await printAndKeepJobStatus.FadeTo(0, _fadeOutTime);
                                     // Writes the status to the model entry with this JobId while
                                     // its label is faded out, so the text swap is not seen
                                     // mid-change.
                                     job.PrintAndKeepJobs.First(p => p.JobId == printAndKeepJobId).JobStatus = newStatus;
-                                    await printAndKeeJobStatus.FadeTo(1, _fadeInTime);
+                                    await printAndKeepJobStatus.FadeTo(1, _fadeInTime);
                                 }
                             }
                         }
