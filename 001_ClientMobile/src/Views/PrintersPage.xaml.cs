@@ -260,7 +260,7 @@ namespace Client.Mobile.Views
                         break;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Non-HTTP failures reuse the status-code alert with BadRequest, then replace the
                 // title with the generic failure title.
