@@ -26,18 +26,18 @@ namespace Talmevio.Contracts
             try
             {
                 // Returns null when the path has no file name.
-                if (!GetFileNameArray(path, out var file)) return null;
+                if (!GetFileNameArray(path, out var nameParts)) return null;
 
                 // versioning is supported only when the filename is split by dots
-                if (file.Length < 2)
+                if (nameParts.Length < 2)
                     return null;
 
                 // "12.runner.exe" gives version 12 and filename "runner.exe". A first part that is
                 // not an integer throws, and the catch turns that into null.
                 return new BinaryFile
                 {
-                    Filename = string.Join(".", file.Skip(1)),
-                    Version = int.Parse(file[0]),
+                    Filename = string.Join(".", nameParts.Skip(1)),
+                    Version = int.Parse(nameParts[0]),
                     Platform = ClientComputer.GetPlatform(),
                 };
             }
@@ -61,20 +61,20 @@ namespace Talmevio.Contracts
         {
             try
             {
-                if(!GetFileNameArray(path, out var file))return null;
+                if(!GetFileNameArray(path, out var nameParts))return null;
 
                 // versioning is supported only when the filename is split by dots
-                if (file.Length < 3)
+                if (nameParts.Length < 3)
                     return null;
 
                 // "win.7.setup.exe" gives Windows, version 7 and filename "setup.exe". Url keeps
                 // the full stored name the client will request.
                 return new BinaryFile
                 {
-                    Filename = string.Join(".", file.Skip(2)),
+                    Filename = string.Join(".", nameParts.Skip(2)),
                     Url = Path.GetFileName(path),
-                    Version = int.Parse(file[1]),
-                    Platform =  ClientComputer.GetPlatform(file[0])
+                    Version = int.Parse(nameParts[1]),
+                    Platform =  ClientComputer.GetPlatform(nameParts[0])
                 };
             }
             catch
@@ -83,16 +83,16 @@ namespace Talmevio.Contracts
             }
         }
 
-        private static bool GetFileNameArray(string path, out string[] file)
+        private static bool GetFileNameArray(string path, out string[] nameParts)
         {
             var filename = Path.GetFileName(path);
             if (filename == null)
             {
-                file = null;
+                nameParts = null;
                 return false;
             }
 
-            file = filename.Split('.');
+            nameParts = filename.Split('.');
             return true;
         }
 

@@ -44,7 +44,7 @@ namespace Talmevio.Contracts
             get
             {
                 // A real driver's DriverId is a Guid; any other id counts as IPP Everywhere.
-                return !Guid.TryParse(DriverId, out var g);
+                return !Guid.TryParse(DriverId, out _);
             }
         }
 
