@@ -41,9 +41,9 @@ namespace Client.Mobile
                 
                 // The subscriber calls RegisterClientInIoTHub to obtain fresh credentials when
                 // needed.
-                using (var deviceClient = new IoTHubClientSubscriber(registration, RegisterClientInIoTHub, App.Container, loggerFactory))
+                using (var subscriber = new IoTHubClientSubscriber(registration, RegisterClientInIoTHub, App.Container, loggerFactory))
                 {
-                    await deviceClient.StartListeningAsync(cancellationToken);
+                    await subscriber.StartListeningAsync(cancellationToken);
                 }
             }, cancellationToken);
         }

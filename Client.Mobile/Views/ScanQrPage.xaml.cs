@@ -81,8 +81,8 @@ namespace Client.Mobile.Views
                     // Only the text after the last '/' is used as the id, so "…/device/abc" gives
                     // "abc". A code with no '/' is used whole.
                     var guidFromUri = result.Text.Split('/').Last();
-                    var blobId = await _apiClient.GetAsync<string>("device/FindByIdOrTemporaryId/" + guidFromUri, System.Threading.CancellationToken.None);
-                    var device = await _devicesViewModel.GetItemAsync("device", blobId, System.Threading.CancellationToken.None);
+                    var deviceId = await _apiClient.GetAsync<string>("device/FindByIdOrTemporaryId/" + guidFromUri, System.Threading.CancellationToken.None);
+                    var device = await _devicesViewModel.GetItemAsync("device", deviceId, System.Threading.CancellationToken.None);
                     var (userHasAccess, errorMessage) = await LoadJobs(device);
                     if (userHasAccess)
                     {
