@@ -53,7 +53,7 @@ namespace Phone
     {
         private readonly List<Page> _visiblePages = new List<Page>();
         private readonly Snackbar _snackbar;
-        private CancellationTokenSource _statusTask;
+        private CancellationTokenSource _statusTaskCancellation;
 
         public PhoneHost(PhoneSettings settings, TextWriter output)
         {
@@ -104,7 +104,7 @@ namespace Phone
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, async (page, arguments) =>
                 arguments.SetResult(await ShowAlert(arguments.Title, arguments.Message, arguments.Accept, arguments.Cancel)));
             MessagingCenter.Subscribe<StartLongRunningTaskMessage>(this, nameof(StartLongRunningTaskMessage), _ => StartStatusTask());
-            MessagingCenter.Subscribe<StopLongRunningTaskMessage>(this, nameof(StopLongRunningTaskMessage), _ => _statusTask?.Cancel());
+            MessagingCenter.Subscribe<StopLongRunningTaskMessage>(this, nameof(StopLongRunningTaskMessage), _ => _statusTaskCancellation?.Cancel());
             MainThread.Idle += SendLifecycle;
 
             App = new App();
@@ -121,8 +121,8 @@ namespace Phone
 
         private void StartStatusTask()
         {
-            _statusTask?.Cancel();
-            var cancellation = _statusTask = new CancellationTokenSource();
+            _statusTaskCancellation?.Cancel();
+            var cancellation = _statusTaskCancellation = new CancellationTokenSource();
             var task = App.Container.GetInstance<IHandleStatusUpdateTask>();
             Task.Run(async () =>
             {
